@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.UserDataMoving.Target;
+
+/// <summary>
+/// Transfer record holding a screenshot location, null until assigned.
+/// </summary>
+public class ScreenshotLocationResponse
+{
+    public string Location { get; set; } = null!;
+}

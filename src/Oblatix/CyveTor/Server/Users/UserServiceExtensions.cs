@@ -1,0 +1,15 @@
+using Oblatix.CyveTor.Shared.Users;
+
+namespace Oblatix.CyveTor.Server.Users;
+
+public static class UserServiceExtensions
+{
+    /// <summary>
+    /// Single-user form of the batch call; Single throws unless exactly one entry comes back.
+    /// </summary>
+    public static async Task<IReadOnlySet<ServerUserOperation>> GetAllowedOperationsAsync(this IUserService userService, ServerUser user, int currentUserId, CancellationToken cancellationToken = default)
+    {
+        var results = await userService.GetAllowedOperationsAsync(new[] { user }, currentUserId, cancellationToken).ConfigureAwait(false);
+        return results.Single().Value;
+    }
+}

@@ -1,0 +1,40 @@
+using System.Runtime.Versioning;
+using System.Security.Principal;
+using Oblatix.CyveTor.Shared.Users;
+
+namespace Oblatix.CyveTor.Server.Users;
+
+/// <summary>
+/// A Windows account keyed by its SID string, with the account name as login.
+/// </summary>
+[SupportedOSPlatform("windows")]
+public class WindowsUser : IUserSource
+{
+    public string UserType => "Windows";
+    public string UserKey { get; }
+    public string Username { get; }
+    /// <summary>
+    /// Optional; null when the user was built without a way to fetch details.
+    /// </summary>
+    private readonly Func<string, CancellationToken, Task<UserDetails>>? _getUserDetailsBySidAsync;
+
+    public WindowsUser(string securityId, string username, Func<string, CancellationToken, Task<UserDetails>>? getUserDetailsBySidAsync = null)
+    {
+        UserKey = securityId;
+        Username = username;
+        _getUserDetailsBySidAsync = getUserDetailsBySidAsync;
+    }
+
+    public static WindowsUser Create(WindowsIdentity windowsIdentity, Func<string, CancellationToken, Task<UserDetails>>? getUserDetailsBySidAsync = null)
+    {
+        // Anonymous identities have no User SID, so they cannot give a key and are rejected.
+        if (windowsIdentity == null) throw new ArgumentNullException(nameof(windowsIdentity));
+
+        if (windowsIdentity.User == null)
+        {
+            throw new ArgumentException("Cannot create anonymous windows user.", nameof(windowsIdentity));
+        }
+
+        return new WindowsUser(windowsIdentity.User.ToString(), windowsIdentity.Name, getUserDetailsBySidAsync);
+    }
+}
