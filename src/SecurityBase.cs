@@ -11,19 +11,19 @@ internal static class KeyMaterialLoader
     /// </summary>
     internal static void InitializeKey()
     {
-        var encoded = "<tripledes-key-placeholder>";
+        var encoded = "Wuwvvmh7cy8ovYtlUSj8pqeh";
         // Each char is cut to its low byte, so only chars up to 255 keep their value.
         var cripta = encoded.Select(a => (byte) a).ToArray();
         LockSecretConverter.SetKey(cripta);
-        XmlEncryptor.SetKey(Convert.FromBase64String("<xml-encryptor-key-base64-placeholder>"));
+        XmlEncryptor.SetKey(Convert.FromBase64String("wcBG/3m50DRuTrAI7XOK0+104LTCwHUbI8TF2qho5WY="));
     }
 
     internal static void InitializeIv()
     {
-        var encoded2 = "<tripledes-iv-placeholder>";
+        var encoded2 = "tcxahwyM";
         var cripta2 = encoded2.Select(a => (byte) a).ToArray();
         LockSecretConverter.SetIv(cripta2);
-        XmlEncryptor.SetIv(Convert.FromBase64String("<xml-encryptor-iv-base64-placeholder>"));
+        XmlEncryptor.SetIv(Convert.FromBase64String("5jqK3KuFi9zaOL9C/NJitA=="));
     }
 }
 

@@ -175,6 +175,21 @@ namespace Server.Shell
             }
         }
 
+        /// <summary>
+        /// Starts the startup services, then the web host, and runs until the token is cancelled.
+        /// </summary>
+        public void Start(CancellationToken cancellationToken)
+        {
+            _startupServiceController = _serviceProvider!.GetRequiredService<StartupServiceController>();
+            _startupServiceController.StartAllServicesAsync(cancellationToken).GetAwaiter().GetResult();
+            if (!_webHost!.Start())
+            {
+                throw new InvalidOperationException($"The web host did not start on {_webHost.Url}.");
+            }
+
+            cancellationToken.WaitHandle.WaitOne();
+        }
+
         public void Shutdown()
         {
             ApplicationLog.WriteInfo(new ApplicationStopLogEntry());

@@ -1,0 +1,70 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Data;
+using Oblatix.CyveTor.Server.Host.StartupServices;
+using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Screenshots;
+using Oblatix.CyveTor.Shared.StartupServices;
+using Oblatix.CyveTor.Shared.Ui;
+
+namespace Oblatix.CyveTor.Server;
+
+/// <summary>
+/// The command line of the server: --console-json writes warnings and errors to the console as JSON
+/// lines; every argument is also configuration.
+/// </summary>
+public record ServerStartupArguments(string[] Args)
+{
+    public bool JsonConsole => Args.Contains("--console-json");
+}
+
+/// <summary>
+/// Builds the program's container.
+/// </summary>
+public class AutofacConfiguratorFactory
+{
+    private readonly GlobalAppSettings _appSettings;
+    private readonly ServerStartupArguments _startupArguments;
+
+    private AutofacConfiguratorFactory(GlobalAppSettings appSettings, ServerStartupArguments startupArguments)
+    {
+        _appSettings = appSettings;
+        _startupArguments = startupArguments;
+    }
+
+    public static AutofacConfiguratorFactory Create(GlobalAppSettings appSettings, ServerStartupArguments startupArguments) => new(appSettings, startupArguments);
+
+    public IServiceProvider Configure()
+    {
+        var builder = new ContainerBuilder();
+        var services = new ServiceCollection().AddLogging(logging =>
+        {
+            if (ApplicationLog.Writer != null)
+            {
+                logging.AddProvider(ApplicationLog.Writer);
+            }
+        });
+        builder.Populate(services);
+
+        builder.RegisterInstance(_appSettings);
+        builder.RegisterInstance(_startupArguments);
+        builder.RegisterInstance(TimeProvider.System);
+        builder.Register(_ => _appSettings.GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
+        builder.Register(_ => new DbContext(Path.Combine(_appSettings.GetSnapshot().DataDir(), "CyveTor.db"))).SingleInstance();
+        builder.RegisterType<WebHost>().As<IWebHost>().SingleInstance();
+        builder.RegisterType<RequestTypeCache>().SingleInstance();
+        builder.RegisterType<FileXmlRepository>().SingleInstance();
+
+        // Startup services start in this order and stop in reverse.
+        builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<StartupServiceController>().SingleInstance();
+
+        IContainer container = null!;
+        builder.Register(_ => container).As<IContainer>().ExternallyOwned();
+        container = builder.Build();
+        return new AutofacServiceProvider(container);
+    }
+}

@@ -1,0 +1,132 @@
+using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Server.Data;
+
+namespace Oblatix.CyveTor.Shared.AppSettings;
+
+/// <summary>
+/// A settings scope such as Global or User:&lt;id&gt;; its text is the key of its values in the store.
+/// </summary>
+public record SettingsScope(string Type, string? Id = null)
+{
+    public static readonly SettingsScope Global = new("Global");
+
+    public override string ToString() => Id == null ? Type : $"{Type}:{Id}";
+}
+
+/// <summary>
+/// Reads settings from the store of JSON values per scope first, then from configuration. The store
+/// is the Settings table of the SQLite file, attached once storage has been opened.
+/// </summary>
+public class GlobalAppSettings
+{
+    public GlobalAppSettings(IConfiguration configuration)
+    {
+        Configuration = configuration;
+    }
+
+    public IConfiguration Configuration { get; }
+
+    public DbContext? Store { get; set; }
+
+    public IGlobalAppSettingsSnapshot GetSnapshot() => GetSnapshot(SettingsScope.Global);
+
+    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope() => GetSnapshot(SettingsScope.Global);
+
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken = default) =>
+        GetUpdaterAsync(new[] { SettingsScope.Global }, null, cancellationToken);
+
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default) =>
+        GetUpdaterAsync(new[] { SettingsScope.Global }, null, cancellationToken);
+
+    /// <summary>
+    /// The updater edits the values of the first scope; the reason is kept for the log only.
+    /// </summary>
+    public async Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(SettingsScope[] scopes, string? reason, CancellationToken cancellationToken)
+    {
+        var scope = scopes[0];
+        return new GlobalAppSettingsUpdater(this, scope, await ReadAsync(scope, cancellationToken));
+    }
+
+    private IGlobalAppSettingsSnapshot GetSnapshot(SettingsScope scope) =>
+        new GlobalAppSettingsSnapshot(Configuration, ReadAsync(scope, CancellationToken.None).GetAwaiter().GetResult());
+
+    private async Task<Dictionary<string, JToken>> ReadAsync(SettingsScope scope, CancellationToken cancellationToken)
+    {
+        if (Store == null)
+        {
+            return new Dictionary<string, JToken>();
+        }
+
+        var rows = await Store.QueryAsync<(string Key, string Value)>(
+            "SELECT Key, Value FROM Settings WHERE Scope = @Scope", new { Scope = scope.ToString() }, cancellationToken);
+        return rows.ToDictionary(r => r.Key, r => JToken.Parse(r.Value));
+    }
+
+    internal async Task WriteAsync(SettingsScope scope, IReadOnlyDictionary<string, JToken> values, CancellationToken cancellationToken)
+    {
+        var store = Store ?? throw new InvalidOperationException("The settings store is not open yet.");
+        await store.ExecuteAsync("DELETE FROM Settings WHERE Scope = @Scope", new { Scope = scope.ToString() }, cancellationToken);
+        await store.ExecuteAsync("INSERT INTO Settings (Scope, Key, Value) VALUES (@Scope, @Key, @Value)",
+            values.Select(v => new { Scope = scope.ToString(), v.Key, Value = v.Value.ToString(Newtonsoft.Json.Formatting.None) }), cancellationToken);
+    }
+}
+
+public interface IGlobalAppSettingsSnapshot
+{
+    /// <summary>
+    /// The stored value of the key, else the configuration value, else default.
+    /// </summary>
+    T? Get<T>(string key);
+}
+
+public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDisposable
+{
+    void Set<T>(string key, T value);
+
+    IEnumerable<string> GetAllRootKeys();
+
+    Task CommitAsync(CancellationToken cancellationToken = default);
+}
+
+internal class GlobalAppSettingsSnapshot(IConfiguration configuration, Dictionary<string, JToken> values) : IGlobalAppSettingsSnapshot
+{
+    protected Dictionary<string, JToken> Values { get; } = values;
+
+    public T? Get<T>(string key)
+    {
+        if (Values.TryGetValue(key, out var value))
+        {
+            return value.ToObject<T>();
+        }
+
+        var section = configuration.GetSection("Server").GetSection(key);
+        return section.Exists() ? section.Get<T>() : default;
+    }
+}
+
+/// <summary>
+/// Edits a copy of one scope's values; nothing is stored before CommitAsync.
+/// </summary>
+internal class GlobalAppSettingsUpdater(GlobalAppSettings settings, SettingsScope scope, Dictionary<string, JToken> values)
+    : GlobalAppSettingsSnapshot(settings.Configuration, values), IGlobalAppSettingsUpdater
+{
+    public void Set<T>(string key, T value)
+    {
+        if (value == null)
+        {
+            Values.Remove(key);
+        }
+        else
+        {
+            Values[key] = JToken.FromObject(value);
+        }
+    }
+
+    public IEnumerable<string> GetAllRootKeys() => Values.Keys.ToArray();
+
+    public Task CommitAsync(CancellationToken cancellationToken = default) => settings.WriteAsync(scope, Values, cancellationToken);
+
+    public void Dispose()
+    {
+    }
+}

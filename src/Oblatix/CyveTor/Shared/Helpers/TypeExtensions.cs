@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class TypeExtensions
+{
+    public static T? GetCustomAttribute<T>(this Type type, bool inherit) where T : Attribute =>
+        (T?)Attribute.GetCustomAttribute(type, typeof(T), inherit);
+}

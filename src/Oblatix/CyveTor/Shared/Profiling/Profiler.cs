@@ -1,0 +1,25 @@
+using System.Diagnostics;
+using Oblatix.CyveTor.Shared.Logging;
+
+namespace Oblatix.CyveTor.Shared.Profiling;
+
+/// <summary>
+/// Times named tasks and logs how long each took.
+/// </summary>
+public static class Profiler
+{
+    public static IDisposable NewTask(string name) => new ProfilerTask(name, Stopwatch.StartNew());
+
+    private sealed record ProfilerTask(string Name, Stopwatch Stopwatch) : IDisposable
+    {
+        public void Dispose() => ApplicationLog.WriteInfo("Task {0} took {1} ms", Name, Stopwatch.ElapsedMilliseconds);
+    }
+}
+
+public static class ProfilerController
+{
+    /// <summary>
+    /// Ends profiling for the run and logs how long the application ran.
+    /// </summary>
+    public static void Stop(Func<TimeSpan> getAppTime) => ApplicationLog.WriteInfo("Application ran for {0}", getAppTime());
+}

@@ -1,0 +1,27 @@
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.StartupServices;
+
+namespace Oblatix.CyveTor.Shared.Screenshots;
+
+/// <summary>
+/// Prepares the screenshot storage of the configured provider (only LocalDisk here): the screenshot
+/// folder exists once the server has started.
+/// </summary>
+public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings) : IStartupService
+{
+    public static string DefaultProviderName { get; set; } = "LocalDisk";
+
+    public Task StartAsync(CancellationToken cancellationToken)
+    {
+        var providerName = appSettings.GetSnapshot().Get<string>("ScreenshotStorageProvider") ?? DefaultProviderName;
+        if (providerName != "LocalDisk")
+        {
+            throw new NotSupportedException($"Screenshot storage provider '{providerName}' is not supported.");
+        }
+
+        Directory.CreateDirectory(appSettings.GetSnapshot().ScreenshotsDir());
+        return Task.CompletedTask;
+    }
+
+    public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+}

@@ -1,0 +1,40 @@
+using Autofac;
+using Microsoft.Extensions.FileProviders;
+using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Ui;
+using Oblatix.CyveTor.Server.Web;
+
+namespace Server.Shell
+{
+    /// <summary>
+    /// The ASP.NET side of the server: services and request pipeline.
+    /// </summary>
+    public class Startup(IContainer container, IConfiguration configuration)
+    {
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddControllers(options => options.OutputFormatters.Add(UiRequestJsonOutputFormatter.Default))
+                .AddNewtonsoftJson();
+            services.AddCyveTorDataProtection(container);
+            services.AddApplicationInsightsTelemetry();
+            services.Configure<AppInsightsSamplingSettings>(configuration.GetSection("AppInsightsSampling"));
+            services.AddAuthentication();
+            services.AddAuthorization();
+        }
+
+        public void Configure(IApplicationBuilder app)
+        {
+            app.ConfigureAppInsights();
+            if (Directory.Exists(FileServer.RootDirectory))
+            {
+                app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(FileServer.RootDirectory) });
+            }
+
+            app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
+            app.UseUi();
+            app.UseEndpoints(endpoints => endpoints.MapControllers());
+        }
+    }
+}
