@@ -1,7 +1,12 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Net.Http.Headers;
+using System.Text;
+using Oblatix.CyveTor.Server.Data;
+using Oblatix.CyveTor.Server.Passwords;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Logging;
 using Server.Shell;
 
@@ -29,6 +34,8 @@ public sealed class TestServer : IDisposable
             ["Server:DataDir"] = Path.Combine(Folder, "Data"),
             ["Server:LogsDir"] = Path.Combine(Folder, "Logs"),
             ["Server:Url"] = Url,
+            ["Server:Administrator:Username"] = "Admin",
+            ["Server:Administrator:Password"] = "secret",
         };
         foreach (var setting in settings ?? new())
         {
@@ -58,6 +65,26 @@ public sealed class TestServer : IDisposable
     public GlobalAppSettings AppSettings { get; }
 
     public WebHostController Controller { get; }
+
+    public UserDatabase Users => new(new DbContext(Path.Combine(Folder, "Data", "CyveTor.db")));
+
+    /// <summary>
+    /// A client signed in with HTTP Basic as the given user (the administrator by default).
+    /// </summary>
+    public HttpClient Client(string username = "Admin", string password = "secret") => new()
+    {
+        BaseAddress = new Uri(Url),
+        DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{username}:{password}"))) }
+    };
+
+    /// <summary>
+    /// A signed-in CyveTor user in no server role.
+    /// </summary>
+    public async Task<HttpClient> UserClientAsync(string username)
+    {
+        await Users.SaveAsync(ServerUser.CreateNew("CyveTor", username, username, username, password: new PasswordHasher().HashPassword("pw")), default);
+        return Client(username, "pw");
+    }
 
     private bool Listening(HttpClient client)
     {

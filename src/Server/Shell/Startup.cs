@@ -1,6 +1,8 @@
 using Autofac;
 using Microsoft.Extensions.FileProviders;
+using Microsoft.AspNetCore.Authentication;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Authentication.CyveTor;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Web;
 
@@ -13,12 +15,17 @@ namespace Server.Shell
     {
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllers(options => options.OutputFormatters.Add(UiRequestJsonOutputFormatter.Default))
+            services.AddControllers(options =>
+                {
+                    options.OutputFormatters.Add(UiRequestJsonOutputFormatter.Default);
+                    options.Filters.Add<ExceptionStatusFilter>();
+                })
                 .AddNewtonsoftJson();
             services.AddCyveTorDataProtection(container);
             services.AddApplicationInsightsTelemetry();
             services.Configure<AppInsightsSamplingSettings>(configuration.GetSection("AppInsightsSampling"));
-            services.AddAuthentication();
+            services.AddAuthentication(CyveTorAuthenticationModule.SchemeName)
+                .AddScheme<AuthenticationSchemeOptions, CyveTorAuthenticationModule>(CyveTorAuthenticationModule.SchemeName, null);
             services.AddAuthorization();
         }
 

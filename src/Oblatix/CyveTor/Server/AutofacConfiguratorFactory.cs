@@ -1,6 +1,10 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Authentication.CyveTor;
 using Oblatix.CyveTor.Server.Data;
+using Oblatix.CyveTor.Server.Passwords;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Host.StartupServices;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -8,6 +12,7 @@ using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Screenshots;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Ui;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -56,10 +61,18 @@ public class AutofacConfiguratorFactory
         builder.RegisterType<WebHost>().As<IWebHost>().SingleInstance();
         builder.RegisterType<RequestTypeCache>().SingleInstance();
         builder.RegisterType<FileXmlRepository>().SingleInstance();
+        builder.RegisterType<HttpContextAccessor>().As<IHttpContextAccessor>().SingleInstance();
+        builder.RegisterType<AuthorizationTokenAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();
+        builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+        builder.RegisterType<ServerRoleDatabase>().SingleInstance();
+        builder.RegisterType<PasswordHasher>().SingleInstance();
+        builder.RegisterType<LicenseDataProvider>().SingleInstance();
+        builder.RegisterModule<ServicesModule>();
 
         // Startup services start in this order and stop in reverse.
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<AdministratorStartupService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<StartupServiceController>().SingleInstance();
 
         IContainer container = null!;

@@ -1,3 +1,6 @@
+using Oblatix.CyveTor.Server.ClientSettings.Dto;
+using Oblatix.CyveTor.Shared.Screenshots.Settings;
+
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
 /// <summary>
@@ -15,7 +18,27 @@ public static class GlobalAppSettingsExtensions
     public static string AuthenticationType(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string>("AuthenticationType") ?? "CyveTor";
 
     public static string ScreenshotsDir(this IGlobalAppSettingsSnapshot snapshot) =>
-        FullPath(snapshot.Get<string>("ScreenshotsDir") ?? Path.Combine(snapshot.DataDir(), "Screenshots"));
+        FullPath(snapshot.GetScreenshotsSettings().Dir ?? Path.Combine(snapshot.DataDir(), "Screenshots"));
+
+    public static ScreenshotsSettings GetScreenshotsSettings(this IGlobalAppSettingsSnapshot snapshot) =>
+        snapshot.Get<ScreenshotsSettings>(nameof(ScreenshotsSettings)) ?? ScreenshotsSettings.Default;
+
+    public static void SetScreenshotsSettings(this IGlobalAppSettingsUpdater updater, ScreenshotsSettings settings) =>
+        updater.Set(nameof(ScreenshotsSettings), settings);
+
+    /// <summary>
+    /// Changes only the flag; folder and days stay as they are.
+    /// </summary>
+    public static void SetScreenshotsEnabled(this IGlobalAppSettingsUpdater updater, bool enabled) =>
+        updater.SetScreenshotsSettings(updater.GetScreenshotsSettings() with { Enabled = enabled });
+
+    public static ClientSettings GetClientSettings(this IGlobalAppSettingsSnapshot snapshot) =>
+        snapshot.Get<ClientSettings>(nameof(ClientSettings)) ?? new ClientSettings(null);
+
+    public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings settings) =>
+        updater.Set(nameof(ClientSettings), settings);
+
+    public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DeploymentFileDto>("DeploymentContent");
 
     public static DateTime? MinActivityDate(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DateTime?>("MinActivityDate");
 

@@ -13,7 +13,7 @@ public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings
 
     public Task StartAsync(CancellationToken cancellationToken)
     {
-        var providerName = appSettings.GetSnapshot().Get<string>("ScreenshotStorageProvider") ?? DefaultProviderName;
+        var providerName = appSettings.GetSnapshot().GetScreenshotsSettings().StorageProvider ?? DefaultProviderName;
         if (providerName != "LocalDisk")
         {
             throw new NotSupportedException($"Screenshot storage provider '{providerName}' is not supported.");

@@ -44,7 +44,7 @@ public class LicenseController : Controller
         }
 
         // A trial reports only its type and quantity. Name, key, date and hash are left null.
-        if (license.Content.Kind == LicenseType.Trial)
+        if (license.Content.Kind == LicenseKind.ManualBuild)
         {
             return new LicenseViewModel
             {
