@@ -9,4 +9,4 @@ namespace Oblatix.CyveTor.Shared.Mediator { }
 namespace Oblatix.CyveTor.Shared.Passwords { }
 namespace Oblatix.CyveTor.Shared.RecurringJobs { }
 namespace Oblatix.CyveTor.Shared.Timelines.Sharing { }
-namespace Oblatix.CyveTor.Shared.Users { }
+namespace Oblatix.CyveTor.Shared.Time { }

@@ -86,6 +86,33 @@ public sealed class TestServer : IDisposable
         return Client(username, "pw");
     }
 
+    /// <summary>
+    /// The program's container over a new data folder, with the startup services (storage and the
+    /// administrator) started, and the administrator signed in.
+    /// </summary>
+    public static IServiceProvider ProgramServices()
+    {
+        var appSettings = new GlobalAppSettings(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Server:DataDir"] = Directory.CreateTempSubdirectory("cyvetor-").FullName,
+            ["Server:Administrator:Password"] = "secret",
+        }).Build());
+        var services = Oblatix.CyveTor.Server.AutofacConfiguratorFactory.Create(appSettings, new(Array.Empty<string>())).Configure();
+        services.GetRequiredService<Oblatix.CyveTor.Shared.StartupServices.StartupServiceController>().StartAllServicesAsync(default).GetAwaiter().GetResult();
+        SignIn(services, 1);
+        return services;
+    }
+
+    /// <summary>
+    /// Makes the user the signed-in user of the current request.
+    /// </summary>
+    public static void SignIn(IServiceProvider services, int userId) =>
+        services.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = new Microsoft.AspNetCore.Http.DefaultHttpContext
+        {
+            User = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity(
+                new[] { new System.Security.Claims.Claim(System.Security.Claims.ClaimTypes.NameIdentifier, userId.ToString()) }, "test"))
+        };
+
     private bool Listening(HttpClient client)
     {
         try

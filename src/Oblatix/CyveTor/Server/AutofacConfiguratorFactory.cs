@@ -1,16 +1,22 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.Authentication.CyveTor;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.Data;
 using Oblatix.CyveTor.Server.Passwords;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.ServerTagging;
+using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Host.StartupServices;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Screenshots;
 using Oblatix.CyveTor.Shared.StartupServices;
+using Oblatix.CyveTor.Shared.Tagging;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.Ui;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -68,6 +74,11 @@ public class AutofacConfiguratorFactory
         builder.RegisterType<PasswordHasher>().SingleInstance();
         builder.RegisterType<LicenseDataProvider>().SingleInstance();
         builder.RegisterModule<ServicesModule>();
+        builder.RegisterType<TimelineService>().AsSelf().As<ITimelineService>().SingleInstance();
+        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+        builder.RegisterType<TagImportService>().SingleInstance();
+        builder.RegisterType<TimelineLockService>().SingleInstance();
+        builder.RegisterModule<MyTimelinesModule>();
 
         // Startup services start in this order and stop in reverse.
         builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();

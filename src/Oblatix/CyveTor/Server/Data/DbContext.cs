@@ -8,6 +8,11 @@ namespace Oblatix.CyveTor.Server.Data;
 /// </summary>
 public class DbContext(string path)
 {
+    static DbContext()
+    {
+        SqlMapper.AddTypeHandler(new JsonTypeHandler<string[]>());
+    }
+
     public string Path { get; } = path;
 
     public SqliteConnection Open()
@@ -28,4 +33,14 @@ public class DbContext(string path)
         await using var connection = Open();
         return (await connection.QueryAsync<T>(new CommandDefinition(query, parameters, cancellationToken: cancellationToken))).ToArray();
     }
+}
+
+/// <summary>
+/// Reads and writes a column that holds the value as JSON.
+/// </summary>
+public class JsonTypeHandler<T> : SqlMapper.TypeHandler<T>
+{
+    public override T? Parse(object value) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>((string)value);
+
+    public override void SetValue(System.Data.IDbDataParameter parameter, T? value) => parameter.Value = Newtonsoft.Json.JsonConvert.SerializeObject(value);
 }
