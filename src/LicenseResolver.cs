@@ -45,4 +45,6 @@ internal class LicenseResolver
 
         return new LicenseInfo(licenseId, license);
     }
+
+    public LicenseInfo? ReadFullLicenseIfValidOrSafeMode() => Resolve();
 }

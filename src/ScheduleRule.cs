@@ -8,4 +8,7 @@ internal record ScheduleRule(
     bool Enabled,
     DateOnly? StartDate,
     int? Priority,
-    string Label);
+    string Label)
+{
+    public int? MaxUsers => Priority;
+}

@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Security
 {
@@ -41,8 +42,8 @@ namespace Oblatix.CyveTor.Server.Security
     }
 
     /// <summary>
-    /// The token of the signed-in user of the current request: the operations of the server roles
-    /// the user is in. Without a signed-in user the token is NotSet.
+    /// The token of the current user context, else of the signed-in user of the current request: the
+    /// operations of the server roles the user is in. Without a signed-in user the token is NotSet.
     /// </summary>
     public class AuthorizationTokenAccessor(IHttpContextAccessor httpContextAccessor, ServerRoleDatabase serverRoleDatabase) : IAuthorizationTokenAccessor
     {
@@ -50,6 +51,11 @@ namespace Oblatix.CyveTor.Server.Security
         {
             get
             {
+                if (UserContext.Current is { } userContext)
+                {
+                    return userContext.Token;
+                }
+
                 var userId = httpContextAccessor.HttpContext?.User.FindFirstValue(ClaimTypes.NameIdentifier);
                 if (userId == null)
                 {
@@ -77,6 +83,16 @@ namespace Oblatix.CyveTor.Server.Security.ServerRoles
         private readonly JsonRecordStore<ServerRole> _store = new(dbContext, "ServerRoles", r => r.Id, (r, id) => r with { Id = id });
 
         public Task<ServerRole[]> GetRolesAsync(CancellationToken cancellationToken) => _store.GetAllAsync(cancellationToken);
+
+        public ServerRole[] GetRoles() => GetRolesAsync(CancellationToken.None).GetAwaiter().GetResult();
+
+        public async Task RemoveUserFromAllServerRolesAsync(int userId, CancellationToken cancellationToken)
+        {
+            foreach (var role in (await GetRolesAsync(cancellationToken)).Where(r => r.UserIds.Contains(userId)))
+            {
+                await SaveAsync(role with { UserIds = role.UserIds.Where(id => id != userId).ToArray() }, cancellationToken);
+            }
+        }
 
         public Task<ServerRole> SaveAsync(ServerRole role, CancellationToken cancellationToken) => _store.SaveAsync(role, cancellationToken);
     }

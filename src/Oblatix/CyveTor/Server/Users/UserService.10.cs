@@ -105,38 +105,4 @@ public partial class UserService : IUserService
             }
         }
     }
-
-    private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken = default)
-    {
-        using (Profiler.Task(nameof(UserService) + "." + nameof(this.UpdateUserDetailsFromActiveDirectoryAsync)))
-        {
-            // More than one whitelist entry with the same name makes SingleOrDefault throw here,
-            // outside the try below.
-            var windowsUser = this._configuration
-                .GetSection(ApplicationConfiguration.SectionName + ":Administration:WindowsUsersWhiteList")
-                .Get<WindowsUser[]>()
-                .SingleOrDefault(u => u.Name == user.UserKey);
-            if (windowsUser == null)
-            {
-                return;
-            }
-
-
-            try
-            {
-                var adInformation = await GetWindowsUserAsync(windowsUser, cancellationToken);
-                // The setting is nullable, so null is treated as false and the e-mail is left
-                // alone.
-                if (windowsUser.GetDefaultEmailFromActiveDirectory == true &&
-                    user.Email != adInformation.EmailAddress)
-                {
-                    user = user.SetEmail(adInformation.EmailAddress);
-                    await this._userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
-                }
-            }
-            catch
-            {
-            }
-        }
-    }
 }

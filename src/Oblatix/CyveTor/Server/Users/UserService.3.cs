@@ -96,32 +96,6 @@ public partial class UserService : IUserService
             .Contains(serverUserOperation);
     }
 
-    public async Task<ServerUser?> CreateUserAsync(IUserSource cyveTorUser,
-        CancellationToken cancellationToken)
-    {
-        using var _ = Profiler.Task("UserService.CreateUserAsync");
-        var user = (CyveTorUser)cyveTorUser;
-        // The lock secret and username must be non-empty and the e-mail valid before anything is
-        // stored.
-        if (string.IsNullOrEmpty(user.LockSecret) || string.IsNullOrEmpty(user.Username) ||
-            !user.ValidateEmail())
-            throw new ArgumentException("CreateUser arguments are invalid or missing.");
-
-        var secret = LockSecretConverter.Encode(user.LockSecret);
-        var serverUser = ServerUser.CreateNew("CyveTor", user.UserKey, user.Username, user.DisplayName, null, null, null, null, secret, 1, null);
-
-        // When the licence limit is reached the user is still saved, but archived rather than
-        // refused.
-        var isCreatingNewUserAllowed = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
-
-        if (!isCreatingNewUserAllowed)
-        {
-            serverUser = serverUser.Archive();
-        }
-
-        return await _userDatabase.SaveAsync(serverUser, cancellationToken).ConfigureAwait(false);
-    }
-
     public async Task<ServerUser?> DeactivateUserAsync(ServerUser serverUser,
         CancellationToken cancellationToken)
     {

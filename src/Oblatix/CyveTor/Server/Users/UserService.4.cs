@@ -62,7 +62,7 @@ namespace Oblatix.CyveTor.Server.Users
                 // without retrying the cleanup.
                 user = await _userDatabase.SaveAsync(user.Delete(), cancellationToken).ConfigureAwait(false);
 
-                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+                await RemoveAllUserReferences(user, cancellationToken).ConfigureAwait(false);
             }
         }
 

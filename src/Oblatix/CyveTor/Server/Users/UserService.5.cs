@@ -54,17 +54,5 @@ namespace Oblatix.CyveTor.Server.Users
             // result, which are read once for the whole batch.
             return users.ToDictionary(a => a.UserId, usersOperationBuilder.Build);
         }
-
-        /// <summary>
-        /// Gets the asynchronous.
-        /// </summary>
-        /// <param name="userSource">The user source.</param>
-        /// <param name="cancellationToken">A cancellation token that can be used to cancel the work.</param>
-        /// <returns>Task{ServerUser?}.</returns>
-        public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-        {
-            using var _ = Profiler.Task("UserService.GetAsync");
-            return (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(userSource.UserType, userSource.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault();
-        }
     }
 }

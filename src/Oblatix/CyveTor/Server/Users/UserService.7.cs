@@ -19,7 +19,7 @@ namespace Oblatix.CyveTor.Server.Users
             var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with{ IncludeMarkedAsDeleted = true}, cancellationToken).ConfigureAwait(false);
             foreach (var user in users.Where(a => a.Deleted))
             {
-                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+                await RemoveAllUserReferences(user, cancellationToken).ConfigureAwait(false);
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using Oblatix.CyveTor.Server.Users.WindowsIdentity;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;

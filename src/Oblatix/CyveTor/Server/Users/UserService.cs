@@ -64,7 +64,7 @@ namespace Oblatix.CyveTor.Server.Users
     using Notifications;
     using Passwords;
 
-    public class UserService : IUserService
+    public partial class UserService : IUserService
     {
         private readonly IUserDatabase _userDatabase;
         private readonly ServerRoleDatabase _serverRoleDatabase;
@@ -534,78 +534,6 @@ namespace Oblatix.CyveTor.Server.Users
             }
 
             return await _userDatabase.CreateUserAsync(cyveTorUser, cancellationToken);
-        }
-
-        /// <summary>
-        /// If the login had a locked row it is unlocked and returned as is. Otherwise a new user is
-        /// created and given the source password, but only when no password is already stored.
-        /// </summary>
-        public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-        {
-            var wasUserUnlocked = await _userDatabase.UnlockUserAsync(user.Login, cancellationToken);
-            if (wasUserUnlocked)
-            {
-                return (await GetAsync(user, cancellationToken))!;
-            }
-
-            await _userDatabase.CreateUserAsync(user, cancellationToken);
-            if (string.IsNullOrEmpty(_userDatabase.GetPassword(user)))
-            {
-                _userDatabase.SavePassword(user, _passwordHasher.HashPassword(user.Password));
-            }
-
-            return (await GetAsync(user, cancellationToken))!;
-        }
-
-        public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-        {
-            // The tenant id is read before locking, and only in hub mode. The remote-connection
-            // notice is sent only when that id is present.
-            var tenantIdForHubmode = _multitenancySettings.BillingRequirementsMode.Invoke(MultitenancyMode.Hub) ? _userContextScopeFactory.CurrentResolved.Resolve<TenantManager>().GetCurrentTenantId() : null;
-            await _userDatabase.LockUserAsync(user.Login, cancellationToken);
-            if (tenantIdForHubmode.HasValue)
-            {
-                await _notificationService.NotifyUserIsConnectedRemotelyAsync(user.Login, tenantIdForHubmode.Value, cancellationToken);
-            }
-
-            return (await GetAsync(user, cancellationToken))!;
-        }
-
-        /// <summary>
-        /// The primary team is stored first and the user is reloaded from the database, so each
-        /// active plugin's assignment update runs against the new team value.
-        /// </summary>
-        public async Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken = default)
-        {
-            var tenant = _userContextScopeFactory.CurrentResolved.Tenant();
-            var pluginService = new PluginService(tenant);
-            await _userDatabase.SetPrimaryTeamIdAsync(userId, primaryTeamId, cancellationToken);
-            var user = (await _userDatabase.GetUserAsync(userId))!;
-            var plugins = await pluginService.GetPluginsAsync();
-            foreach (var plugin in plugins)
-            {
-                if (plugin.IsActive)
-                {
-                    _assignmentUpdaterFactory.ForUserOnly(user).Update(plugin.Id);
-                }
-            }
-
-            return user;
-        }
-
-        /// <summary>
-        /// Throws when no password is stored, so forgetting a password never silently succeeds for
-        /// an account that has none.
-        /// </summary>
-        public async Task<ServerUser> ForgetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
-        {
-            if (string.IsNullOrEmpty(_userDatabase.GetPassword(cyveTorUser)))
-            {
-                throw new InvalidOperationException("User does not have password.");
-            }
-
-            _userDatabase.DeletePassword(cyveTorUser);
-            return (await GetAsync(cyveTorUser, cancellationToken))!;
         }
 
         /// <summary>

@@ -37,4 +37,25 @@ public class WindowsUser : IUserSource
 
         return new WindowsUser(windowsIdentity.User.ToString(), windowsIdentity.Name, getUserDetailsBySidAsync);
     }
+
+    /// <summary>
+    /// The directory details of the account, or null when no lookup was handed in or it did not
+    /// answer in time.
+    /// </summary>
+    public async Task<UserDetails?> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken)
+    {
+        if (_getUserDetailsBySidAsync == null)
+        {
+            return null;
+        }
+
+        try
+        {
+            return await _getUserDetailsBySidAsync(UserKey, cancellationToken).WaitAsync(timeout, cancellationToken);
+        }
+        catch (TimeoutException)
+        {
+            return null;
+        }
+    }
 }

@@ -1,6 +1,7 @@
 using System.Runtime.Versioning;
 using System.Security.Principal;
 using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Models.ActiveDirectory;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Windows;
 
@@ -117,4 +118,51 @@ public class WindowsUserFinder : IWindowsUserFinder
 
         return null;
     }
+
+    /// <summary>
+    /// The directory entry of the account ("DOMAIN\name" or a bare name), or null.
+    /// </summary>
+    public ActiveDirectoryUser? FindUserByName(string login)
+    {
+        if (!OperatingSystem.IsWindows())
+        {
+            return null;
+        }
+
+        using var searcher = new System.DirectoryServices.DirectorySearcher($"(sAMAccountName={login.Split('\\').Last()})");
+        var result = searcher.FindOne();
+        if (result == null)
+        {
+            return null;
+        }
+
+        string? Value(string name) => result.Properties[name].Count > 0 ? result.Properties[name][0]?.ToString() : null;
+        return new ActiveDirectoryUser
+        {
+            CommonName = Value("cn"), DisplayName = Value("displayName"), Email = Value("mail"), Firstname = Value("givenName"),
+            Middlename = Value("middleName"), Lastname = Value("sn"), Title = Value("personalTitle"), FullTitle = Value("description"),
+            Position = Value("title"), Department = Value("department"), Manager = Value("manager"), Phone = Value("mobile"),
+            Phone2 = Value("telephoneNumber"), FullAddress = Value("streetAddress"), City = Value("l"), Zip = Value("postalCode"), Country = Value("co")
+        };
+    }
+
+    /// <summary>
+    /// The person's name in a distinguished name such as "CN=Anna Berg,OU=Staff,DC=example": its
+    /// common name.
+    /// </summary>
+    public string? FindPersonFullNameByString(string? distinguishedName) =>
+        distinguishedName?.Split(',').FirstOrDefault(p => p.TrimStart().StartsWith("CN=", StringComparison.OrdinalIgnoreCase))?.Trim()[3..];
+}
+
+public interface IWindowsUserFinder
+{
+    [SupportedOSPlatform("windows")]
+    WindowsUser? Find(string userName);
+
+    [SupportedOSPlatform("windows")]
+    WindowsUser? FindBySecurityId(string securityIdentifier);
+
+    ActiveDirectoryUser? FindUserByName(string login);
+
+    string? FindPersonFullNameByString(string? distinguishedName);
 }

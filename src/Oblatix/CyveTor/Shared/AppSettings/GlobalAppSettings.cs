@@ -28,6 +28,12 @@ public class GlobalAppSettings
 
     public DbContext? Store { get; set; }
 
+    /// <summary>
+    /// The domain of directory accounts: the ActiveDirectoryDomain setting, else this host's domain.
+    /// </summary>
+    public ActiveDirectoryDomainSettings ActiveDirectoryDomainSettings =>
+        new(GetSnapshot().Get<string>("ActiveDirectoryDomain") ?? Environment.UserDomainName);
+
     public IGlobalAppSettingsSnapshot GetSnapshot() => GetSnapshot(SettingsScope.Global);
 
     public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope() => GetSnapshot(SettingsScope.Global);
@@ -71,6 +77,18 @@ public class GlobalAppSettings
     }
 }
 
+public record ActiveDirectoryDomainSettings(string DomainName);
+
+public static class SettingsScopes
+{
+    public static SettingsScope[] User(int userId) => [new SettingsScope("User", userId.ToString()), SettingsScope.Global];
+}
+
+public enum DeleteOptions
+{
+    User
+}
+
 public interface IGlobalAppSettingsSnapshot
 {
     /// <summary>
@@ -82,6 +100,11 @@ public interface IGlobalAppSettingsSnapshot
 public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDisposable
 {
     void Set<T>(string key, T value);
+
+    /// <summary>
+    /// Removes the key from this scope; the value falls back to configuration.
+    /// </summary>
+    void Delete(string key, DeleteOptions options);
 
     IEnumerable<string> GetAllRootKeys();
 
@@ -121,6 +144,8 @@ internal class GlobalAppSettingsUpdater(GlobalAppSettings settings, SettingsScop
             Values[key] = JToken.FromObject(value);
         }
     }
+
+    public void Delete(string key, DeleteOptions options) => Values.Remove(key);
 
     public IEnumerable<string> GetAllRootKeys() => Values.Keys.ToArray();
 

@@ -1,11 +1,12 @@
 using Oblatix.CyveTor.Server.ClientSettings.Dto;
+using Oblatix.CyveTor.Server.Settings;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Screenshots.Settings;
-
-namespace Oblatix.CyveTor.Shared.AppSettings;
 
 /// <summary>
 /// The named settings, each read from one key: the store first, then the Server section of the
-/// configuration. Relative folders are under the program's folder.
+/// configuration. Relative folders are under the program's folder. In the global namespace, as
+/// every part of the program reads them.
 /// </summary>
 public static class GlobalAppSettingsExtensions
 {
@@ -39,6 +40,26 @@ public static class GlobalAppSettingsExtensions
         updater.Set(nameof(ClientSettings), settings);
 
     public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DeploymentFileDto>("DeploymentContent");
+
+    public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("MultitenancyEnabled");
+
+    public static List<CustomWorkTimeSettings> GetWorkTimeCustomWorkTime(this IGlobalAppSettingsSnapshot snapshot) =>
+        snapshot.Get<List<CustomWorkTimeSettings>>("WorkTimeCustomWorkTime") ?? new List<CustomWorkTimeSettings>();
+
+    public static void SetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater, List<CustomWorkTimeSettings> settings) =>
+        updater.Set("WorkTimeCustomWorkTime", settings);
+
+    /// <summary>
+    /// Drops the user's e-mail report state from the scope.
+    /// </summary>
+    public static void CollectUserEmailReportGarbage(this IGlobalAppSettingsUpdater updater, int userId, ILogger logger, TimeProvider timeProvider)
+    {
+        if (updater.GetAllRootKeys().Contains("EmailReports"))
+        {
+            updater.Delete("EmailReports", DeleteOptions.User);
+            logger.LogInformation("E-mail reports of user {UserId} removed at {Time}.", userId, timeProvider.GetUtcNow());
+        }
+    }
 
     public static DateTime? MinActivityDate(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DateTime?>("MinActivityDate");
 

@@ -1,0 +1,50 @@
+using Oblatix.CyveTor.Server.Data;
+
+namespace Oblatix.CyveTor.Server.Plugins.Earlybird
+{
+    /// <summary>
+    /// Whether a user is told about days that started too early (earlybird) or ended too late
+    /// (latebird).
+    /// </summary>
+    public record EarlybirdNotificationSettings(bool Enabled)
+    {
+        public static readonly EarlybirdNotificationSettings NotEndedEarlybirdNotificationSettings = new(false);
+    }
+
+    public record LatebirdNotificationSettings(bool Enabled)
+    {
+        public static readonly LatebirdNotificationSettings NotEndedLatebirdNotificationSettings = new(false);
+    }
+}
+
+namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore
+{
+    public record TagCombinationData(int? TagCombinationId, bool IsActive);
+
+    public record TagCombinationList(int Id, int UserId, TagCombinationData[] Combinations);
+
+    /// <summary>
+    /// Each user's tag combinations, in the TagCombinationLists table of the SQLite file.
+    /// </summary>
+    public class TagCombinationListDatabase(DbContext dbContext)
+    {
+        private readonly JsonRecordStore<TagCombinationList> _store = new(dbContext, "TagCombinationLists", l => l.Id, (l, id) => l with { Id = id });
+
+        /// <summary>
+        /// The user's list; an empty one when none is stored.
+        /// </summary>
+        public TagCombinationList Get(int userId) =>
+            _store.GetAllAsync().GetAwaiter().GetResult().SingleOrDefault(l => l.UserId == userId) ?? new TagCombinationList(0, userId, []);
+
+        public void InsertOrUpdate(int userId, TagCombinationList list) =>
+            _store.SaveAsync(list with { Id = Get(userId).Id, UserId = userId }).GetAwaiter().GetResult();
+
+        public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
+        {
+            foreach (var list in await _store.GetAllAsync(cancellationToken))
+            {
+                await _store.DeleteAsync(list.Id, cancellationToken);
+            }
+        }
+    }
+}

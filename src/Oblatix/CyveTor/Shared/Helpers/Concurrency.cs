@@ -1,0 +1,48 @@
+using System.Collections.Concurrent;
+
+namespace Oblatix.CyveTor.Shared.AsyncHelpers
+{
+    /// <summary>
+    /// One lock per key; keys may be compared ignoring case.
+    /// </summary>
+    public class AsyncLockWithKey(bool ignoreCase)
+    {
+        private readonly ConcurrentDictionary<string, SemaphoreSlim> _locks = new(ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal);
+
+        public async Task<IDisposable> AcquireAsync(string key, CancellationToken cancellationToken = default)
+        {
+            var semaphore = _locks.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            await semaphore.WaitAsync(cancellationToken);
+            return new Releaser(semaphore);
+        }
+
+        private sealed class Releaser(SemaphoreSlim semaphore) : IDisposable
+        {
+            public void Dispose() => semaphore.Release();
+        }
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.TimeProviders
+{
+    public class Clock(TimeProvider timeProvider)
+    {
+        public static readonly Clock System = new(TimeProvider.System);
+
+        public DateTime DateTimeNow() => timeProvider.GetLocalNow().DateTime;
+    }
+}
+
+namespace Oblatix.CyveTor.Shared
+{
+    public static class ListExtensions
+    {
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToArray())
+            {
+                list.Remove(item);
+            }
+        }
+    }
+}

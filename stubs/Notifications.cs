@@ -1,0 +1,20 @@
+// Stand-in for the notifications of the larger program: it keeps them in a table of the SQLite
+// file and deletes a user's.
+using Oblatix.CyveTor.Server.Data;
+
+namespace Oblatix.CyveTor.Server.Notifications;
+
+public record Notification(int Id, int UserId, string Text);
+
+public class NotificationService(DbContext dbContext)
+{
+    public JsonRecordStore<Notification> Store { get; } = new(dbContext, "Notifications", n => n.Id, (n, id) => n with { Id = id });
+
+    public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
+    {
+        foreach (var notification in (await Store.GetAllAsync(cancellationToken)).Where(n => n.UserId == userId))
+        {
+            await Store.DeleteAsync(notification.Id, cancellationToken);
+        }
+    }
+}
