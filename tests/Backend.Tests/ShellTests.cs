@@ -143,6 +143,13 @@ public class ShellTests
         Assert.Equal("", LicenseDescriptor.Create(" ORDER ", null).ToDisplayString());
     }
 
+    [Fact]
+    public void CryptoSettingsCannotRunWithoutItsHiddenValues()
+    {
+        var error = Assert.Throws<InvalidOperationException>(() => new CryptoSettings());
+        Assert.Equal("Hidden value 7 is not available here.", error.Message);
+    }
+
     public record Item(string Name, int Count);
 
     private class Collector(List<ITelemetry> passed) : ITelemetryProcessor
