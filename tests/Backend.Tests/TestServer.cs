@@ -92,6 +92,8 @@ public sealed class TestServer : IDisposable
     /// </summary>
     public static IServiceProvider ProgramServices()
     {
+        KeyMaterialLoader.InitializeKey();
+        KeyMaterialLoader.InitializeIv();
         var appSettings = new GlobalAppSettings(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Server:DataDir"] = Directory.CreateTempSubdirectory("cyvetor-").FullName,
