@@ -12,26 +12,14 @@ namespace Oblatix.CyveTor.Server.LeaveOfAbsence
     {
         public JsonRecordStore<Leave> Store { get; } = new(dbContext, "Leaves", l => l.Id, (l, id) => l with { Id = id });
 
-        public async Task DeleteAllForUserAsync(int userId, CancellationToken cancellationToken)
-        {
-            foreach (var leave in (await Store.GetAllAsync(cancellationToken)).Where(l => l.UserId == userId))
-            {
-                await Store.DeleteAsync(leave.Id, cancellationToken);
-            }
-        }
+        public Task DeleteAllForUserAsync(int userId, CancellationToken cancellationToken) => Store.DeleteWhereAsync(l => l.UserId == userId, cancellationToken);
     }
 
     public class LeaveTypeDatabase(DbContext dbContext)
     {
         public JsonRecordStore<LeaveType> Store { get; } = new(dbContext, "LeaveTypes", t => t.Id, (t, id) => t with { Id = id });
 
-        public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
-        {
-            foreach (var leaveType in await Store.GetAllAsync(cancellationToken))
-            {
-                await Store.DeleteAsync(leaveType.Id, cancellationToken);
-            }
-        }
+        public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => Store.DeleteWhereAsync(_ => true, cancellationToken);
     }
 }
 

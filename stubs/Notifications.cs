@@ -10,11 +10,5 @@ public class NotificationService(DbContext dbContext)
 {
     public JsonRecordStore<Notification> Store { get; } = new(dbContext, "Notifications", n => n.Id, (n, id) => n with { Id = id });
 
-    public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
-    {
-        foreach (var notification in (await Store.GetAllAsync(cancellationToken)).Where(n => n.UserId == userId))
-        {
-            await Store.DeleteAsync(notification.Id, cancellationToken);
-        }
-    }
+    public Task DeleteAllForUser(int userId, CancellationToken cancellationToken) => Store.DeleteWhereAsync(n => n.UserId == userId, cancellationToken);
 }

@@ -17,13 +17,7 @@ public class ReportDatabase(DbContext dbContext)
 
     public Report[] GetAllReports() => Store.GetAllAsync().GetAwaiter().GetResult();
 
-    public void DeleteReport(Func<Report, bool> predicate)
-    {
-        foreach (var report in GetAllReports().Where(predicate))
-        {
-            Store.DeleteAsync(report.Id).GetAwaiter().GetResult();
-        }
-    }
+    public void DeleteReport(Func<Report, bool> predicate) => Store.DeleteWhereAsync(predicate).GetAwaiter().GetResult();
 }
 
 public record DispositionPeriodForSelection(DateOnly From, DateOnly To);

@@ -108,6 +108,7 @@ public class ShellTests
     public void JsonConsoleOutputWritesWarningsAndErrorsOnly()
     {
         var original = Console.Out;
+        var originalOutput = ConsoleWriter.Output;
         var output = new StringWriter();
         Console.SetOut(output);
         try
@@ -120,6 +121,7 @@ public class ShellTests
         finally
         {
             Console.SetOut(original);
+            ConsoleWriter.Output = originalOutput;
         }
 
         Assert.Equal("{\"Type\":\"Warning\",\"Message\":\"Disk full\"}" + Environment.NewLine, output.ToString());

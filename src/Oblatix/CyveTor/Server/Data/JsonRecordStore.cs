@@ -30,4 +30,12 @@ public class JsonRecordStore<T>(DbContext dbContext, string table, Func<T, int> 
 
     public Task DeleteAsync(int id, CancellationToken cancellationToken = default) =>
         dbContext.ExecuteAsync($"DELETE FROM \"{table}\" WHERE Id = @Id", new { Id = id }, cancellationToken);
+
+    public async Task DeleteWhereAsync(Func<T, bool> predicate, CancellationToken cancellationToken = default)
+    {
+        foreach (var record in (await GetAllAsync(cancellationToken)).Where(predicate))
+        {
+            await DeleteAsync(getId(record), cancellationToken);
+        }
+    }
 }

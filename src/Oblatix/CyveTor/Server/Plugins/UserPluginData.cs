@@ -39,12 +39,6 @@ namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore
         public void InsertOrUpdate(int userId, TagCombinationList list) =>
             _store.SaveAsync(list with { Id = Get(userId).Id, UserId = userId }).GetAwaiter().GetResult();
 
-        public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
-        {
-            foreach (var list in await _store.GetAllAsync(cancellationToken))
-            {
-                await _store.DeleteAsync(list.Id, cancellationToken);
-            }
-        }
+        public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => _store.DeleteWhereAsync(_ => true, cancellationToken);
     }
 }

@@ -1,4 +1,4 @@
-using System.Collections.Concurrent;
+using Oblatix.CyveTor.Shared.AsyncHelpers;
 
 namespace Oblatix.CyveTor.Shared.Timelines.Locking;
 
@@ -7,21 +7,8 @@ namespace Oblatix.CyveTor.Shared.Timelines.Locking;
 /// </summary>
 public class TimelineLockService
 {
-    private readonly ConcurrentDictionary<string, SemaphoreSlim> _locks = new();
+    private readonly AsyncLockWithKey _locks = new(false);
 
-    public async Task<IDisposable> LockTimelineForUpdateAsync(string timelineKey, TimeSpan timeout, CancellationToken cancellationToken)
-    {
-        var semaphore = _locks.GetOrAdd(timelineKey, _ => new SemaphoreSlim(1, 1));
-        if (!await semaphore.WaitAsync(timeout, cancellationToken))
-        {
-            throw new TimeoutException($"Timeline {timelineKey} is locked.");
-        }
-
-        return new Releaser(semaphore);
-    }
-
-    private sealed class Releaser(SemaphoreSlim semaphore) : IDisposable
-    {
-        public void Dispose() => semaphore.Release();
-    }
+    public Task<IDisposable> LockTimelineForUpdateAsync(string timelineKey, TimeSpan timeout, CancellationToken cancellationToken) =>
+        _locks.AcquireAsync(timelineKey, timeout, cancellationToken);
 }
