@@ -45,7 +45,7 @@ public class CyveTorAuthenticationModule(
         }
 
         var users = await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("CyveTor", parts[0].ToLower()), Context.RequestAborted);
-        var user = users.SingleOrDefault(u => u.Password != null && u.LockSecret == null && !u.Archived);
+        var user = users.SingleOrDefault(u => u.Password != null && u.LockSecret == null);
         if (user == null || parts.Length != 2 || !passwordHasher.VerifyHashedPassword(user.Password!, parts[1]))
         {
             return AuthenticateResult.Fail("Invalid user name or password.");
