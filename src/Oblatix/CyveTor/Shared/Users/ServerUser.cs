@@ -178,8 +178,6 @@ public record ServerUser : IUserSource
     public ServerUser SetMailError(string? mailError) => this with { MailError = mailError };
 
     public ServerUser SetPrimaryTeamId(int? primaryTeamId) => this with { PrimaryTeamId = primaryTeamId };
-
-    public ServerUser SetEmail(string? email) => this with { Email = email };
 }
 
 /// <summary>
@@ -219,11 +217,6 @@ public class UserNotFoundException() : NotFoundException("User not found.");
 /// The signed-in user may not be changed this way (HTTP 400).
 /// </summary>
 public class UserIsLoggedInException(string message) : OperationValidationException(message);
-
-public static class UserTypeAndKey
-{
-    public static string Format(string userType, string userKey) => $"{userType}:{userKey}";
-}
 
 /// <summary>
 /// Random tokens and secrets.
