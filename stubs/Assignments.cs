@@ -11,10 +11,10 @@ namespace Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings
 {
     public class AssignmentUpdaterFactory(DbContext dbContext)
     {
-        public JsonRecordStore<Assignment> Store { get; } = new(dbContext, "Assignments", a => a.Id, (a, id) => a with { Id = id });
+        private readonly JsonRecordStore<Assignment> _store = new(dbContext, "Assignments", a => a.Id, (a, id) => a with { Id = id });
 
         public async Task<AssignmentUpdater> CreateAsync(CancellationToken cancellationToken) =>
-            new(Store, (await Store.GetAllAsync(cancellationToken)).ToList());
+            new(_store, (await _store.GetAllAsync(cancellationToken)).ToList());
     }
 
     public sealed class AssignmentUpdater(JsonRecordStore<Assignment> store, List<Assignment> assignments) : IDisposable

@@ -17,9 +17,9 @@ namespace Oblatix.CyveTor.Server.LeaveOfAbsence
 
     public class LeaveTypeDatabase(DbContext dbContext)
     {
-        public JsonRecordStore<LeaveType> Store { get; } = new(dbContext, "LeaveTypes", t => t.Id, (t, id) => t with { Id = id });
+        private readonly JsonRecordStore<LeaveType> _store = new(dbContext, "LeaveTypes", t => t.Id, (t, id) => t with { Id = id });
 
-        public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => Store.DeleteWhereAsync(_ => true, cancellationToken);
+        public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => _store.DeleteWhereAsync(_ => true, cancellationToken);
     }
 }
 
@@ -35,8 +35,6 @@ namespace Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves
         private readonly JsonRecordStore<AnnualLeave> _store = new(dbContext, "AnnualLeaves", a => a.Id, (a, id) => a with { Id = id });
 
         public Task<AnnualLeave[]> GetAllAsync(CancellationToken cancellationToken) => _store.GetAllAsync(cancellationToken);
-
-        public Task<AnnualLeave> SaveAsync(AnnualLeave annualLeave, CancellationToken cancellationToken) => _store.SaveAsync(annualLeave, cancellationToken);
 
         public Task DeleteAsync(int id, CancellationToken cancellationToken) => _store.DeleteAsync(id, cancellationToken);
 

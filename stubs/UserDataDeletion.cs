@@ -13,11 +13,11 @@ public record Report(int Id, int UserId, string Name);
 
 public class ReportDatabase(DbContext dbContext)
 {
-    public JsonRecordStore<Report> Store { get; } = new(dbContext, "Reports", r => r.Id, (r, id) => r with { Id = id });
+    private readonly JsonRecordStore<Report> _store = new(dbContext, "Reports", r => r.Id, (r, id) => r with { Id = id });
 
-    public Report[] GetAllReports() => Store.GetAllAsync().GetAwaiter().GetResult();
+    public Report[] GetAllReports() => _store.GetAllAsync().GetAwaiter().GetResult();
 
-    public void DeleteReport(Func<Report, bool> predicate) => Store.DeleteWhereAsync(predicate).GetAwaiter().GetResult();
+    public void DeleteReport(Func<Report, bool> predicate) => _store.DeleteWhereAsync(predicate).GetAwaiter().GetResult();
 }
 
 public record DispositionPeriodForSelection(DateOnly From, DateOnly To);
