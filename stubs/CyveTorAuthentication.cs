@@ -1,6 +1,8 @@
 // Stand-in for the sign-in of the larger program: HTTP Basic against the user store, for users of
-// type "CyveTor" that hold a password hash and no lock secret; and, at the first start, the
-// administrator named in configuration, in an Administrators server role holding every operation.
+// type "CyveTor" that hold a password hash and no lock secret and are not archived (the licence's
+// user limit), deactivated or deleted; and, at the first start, the administrator named in
+// configuration, created through the user service and put in an Administrators server role holding
+// every operation.
 using System.Security.Claims;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -9,6 +11,7 @@ using Microsoft.Extensions.Options;
 using Oblatix.CyveTor.Server.Passwords;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.StartupServices;
@@ -45,7 +48,7 @@ public class CyveTorAuthenticationModule(
         }
 
         var users = await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("CyveTor", parts[0].ToLower()), Context.RequestAborted);
-        var user = users.SingleOrDefault(u => u.Password != null && u.LockSecret == null);
+        var user = users.SingleOrDefault(u => u.Password != null && u.LockSecret == null && !u.Archived && !u.Deactivated && !u.Deleted);
         if (user == null || parts.Length != 2 || !passwordHasher.VerifyHashedPassword(user.Password!, parts[1]))
         {
             return AuthenticateResult.Fail("Invalid user name or password.");
@@ -68,9 +71,9 @@ public class CyveTorAuthenticationModule(
 
 /// <summary>
 /// When no user exists, creates the administrator of the Server:Administrator section (Username,
-/// Password) and gives it the Administrators role.
+/// Password) through the user service and gives it the Administrators role.
 /// </summary>
-public class AdministratorStartupService(GlobalAppSettings appSettings, IUserDatabase userDatabase, ServerRoleDatabase serverRoleDatabase, PasswordHasher passwordHasher) : IStartupService
+public class AdministratorStartupService(GlobalAppSettings appSettings, IUserDatabase userDatabase, ServerRoleDatabase serverRoleDatabase, UserService userService) : IStartupService
 {
     public async Task StartAsync(CancellationToken cancellationToken)
     {
@@ -88,9 +91,8 @@ public class AdministratorStartupService(GlobalAppSettings appSettings, IUserDat
             return;
         }
 
-        var administrator = await userDatabase.SaveAsync(
-            ServerUser.CreateNew("CyveTor", username.ToLower(), username, username, password: passwordHasher.HashPassword(password)), cancellationToken);
-        await serverRoleDatabase.SaveAsync(new ServerRole(0, "Administrators", Enum.GetValues<Operation>(), new[] { administrator.UserId }), cancellationToken);
+        var administrator = await userService.GetOrCreateUserAsync(new CyveTorUser(username, password: password) { CreateIfRequired = true }, cancellationToken);
+        await serverRoleDatabase.SaveAsync(new ServerRole(0, "Administrators", Enum.GetValues<Operation>(), new[] { administrator.User.UserId }), cancellationToken);
         ApplicationLog.WriteInfo("Administrator {0} created.", username);
     }
 

@@ -54,6 +54,10 @@ public class AdminSettingsTests
         Assert.Equal(HttpStatusCode.Forbidden, (await user.PostAsJsonAsync("/ui-api/license", new { licenseType = "trial" })).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync("/ui-api/setup")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await user.GetAsync("/ui-api/screenshotsSettings")).StatusCode);
+
+        var bob = (await server.Users.GetAsync(Oblatix.CyveTor.Shared.Users.UserDatabaseQuery.All, default)).Single(u => u.Username == "bob");
+        await server.Users.SaveAsync(bob.Archive(), default);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await user.GetAsync("/ui-api/license")).StatusCode);
     }
 
     [Fact]

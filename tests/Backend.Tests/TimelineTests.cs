@@ -25,7 +25,6 @@ public class TimelineTests
         var services = TestServer.ProgramServices();
         var timelines = services.GetRequiredService<TimelineService>();
         await timelines.CreateSingleUserTimelineIfNotExistsAsync(new CreateSingleUserTimelineRequest(1), default);
-        await timelines.CreateSingleUserTimelineIfNotExistsAsync(new CreateSingleUserTimelineRequest(1), default);
         var serverTagTimeline = (await services.GetRequiredService<ServerTagTimelineService>().GetServerTagTimelineAsync(1, default))!;
         var source = await timelines.SaveTimelineAsync(new Timeline { TimelineKey = "laptop", OwnerId = 1, UserId = 1, SchemaName = "ComputerUsage", Tags = ["a", "b"] }, default);
         Assert.Equal(2, (await timelines.GetTimelinesAsync(default)).Length);

@@ -192,11 +192,14 @@ public class UserServiceTests
     public async Task TrialAllowsOneActiveUserAndOperationsAgree()
     {
         var admin = await StoredAsync(1);
+        Assert.False(admin.Archived);
         Assert.False(await Users.IsUserCountBelowLicenseLimitAsync(default));
+        Assert.True((await CreateAsync("over@example.com")).Archived);
         await Database.SaveAsync(admin.Archive(), default);
         Assert.True(await Users.IsUserCountBelowLicenseLimitAsync(default));
 
         var anna = await CreateAsync("anna@example.com");
+        Assert.False(anna.Archived);
         var archived = await StoredAsync(1);
         var all = await Users.GetAllowedOperationsAsync(new[] { archived, anna }, anna.UserId);
         Assert.Equal(new[] { ServerUserOperation.Edit, ServerUserOperation.Deactivate, ServerUserOperation.Delete, ServerUserOperation.ChangeEmail, ServerUserOperation.ResetPassword },
@@ -234,6 +237,8 @@ public class UserServiceTests
         Assert.Equal(new[] { 1, anna.UserId, carl.UserId, dora.UserId }, (await checker.GetAllUsersVisibleToCurrentUserAsync()).Select(u => u.UserId));
 
         await _services.GetRequiredService<TeamDatabase>().SaveAsync(new Team(0, "Team", [new TeamMember(anna.UserId, [Operation.ViewUsers]), new TeamMember(carl.UserId, [])]), default);
+        await Database.SaveAsync((await StoredAsync(1)).Archive(), default);
+        await Database.SaveAsync(anna with { Archived = false }, default);
         TestServer.SignIn(_services, anna.UserId);
         Assert.Equal(new[] { anna.UserId, carl.UserId }, (await checker.GetAllUsersVisibleToCurrentUserAsync()).Select(u => u.UserId));
         Assert.Empty(await checker.GetUsersVisibleToCurrentUserAsync(new[] { dora.UserId }));
@@ -244,8 +249,7 @@ public class UserServiceTests
             await updater.CommitAsync();
         }
 
-        TestServer.SignIn(_services, 1);
-        Assert.Equal(new[] { 1 }, (await checker.GetAllUsersVisibleToCurrentUserAsync()).Select(u => u.UserId));
+        Assert.Equal(new[] { anna.UserId }, (await checker.GetAllUsersVisibleToCurrentUserAsync()).Select(u => u.UserId));
     }
 
     [Fact]

@@ -518,6 +518,13 @@ namespace Oblatix.CyveTor.Server.Users
         /// </summary>
         public async Task<ServerUser> CreateUserAsync(IUserSource cyveTorUser, CancellationToken cancellationToken)
         {
+            // When the licence limit is reached the user is still saved, but archived rather than
+            // refused. Counting happens before this user is saved.
+            if (!await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false))
+            {
+                cyveTorUser = ServerUser.FromSource(cyveTorUser).Archive();
+            }
+
             var tenantManager = _multitenancySettings.BillingRequirementsMode.Invoke(MultitenancyMode.Hub)
                 ? _userContextScopeFactory.CurrentResolved.Resolve<TenantManager>()
                 : null;
@@ -565,6 +572,7 @@ namespace Oblatix.CyveTor.Server.Users
             {
                 Type = userSource.Type,
                 Login = userSource.Login,
+                DisplayName = userSource.DisplayName ?? userSource.Login,
                 FullName = GetFullName(userSource),
                 IsStartedViaRdp = userSource.IsStartedViaRdp,
                 IsScreenshotBlurred = userSource.IsScreenshotBlurred,

@@ -148,6 +148,13 @@ public record ServerUser : IUserSource
         };
 
     /// <summary>
+    /// The source itself when it is a stored record, else a new user with the source's key, name and
+    /// e-mail.
+    /// </summary>
+    public static ServerUser FromSource(IUserSource userSource) =>
+        userSource as ServerUser ?? CreateNew(userSource.UserType, userSource.UserKey, userSource.Username, userSource.DisplayName ?? userSource.Username, userSource.Email);
+
+    /// <summary>
     /// Without an e-mail the stored one stays, except for a CyveTor user, whose e-mail is its
     /// username.
     /// </summary>
@@ -322,8 +329,7 @@ public class UserDatabase(DbContext dbContext) : IUserDatabase
     /// </summary>
     public Task<ServerUser> CreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
     {
-        var user = userSource as ServerUser ?? ServerUser.CreateNew(userSource.UserType, userSource.UserKey, userSource.Username,
-            userSource.DisplayName ?? userSource.Username, userSource.Email);
+        var user = ServerUser.FromSource(userSource);
         return SaveAsync(user with { UserId = 0, UserKey = user.UserKey == "" ? user.Login.ToLowerInvariant() : user.UserKey }, cancellationToken);
     }
 
