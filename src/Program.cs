@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using Oblatix.CyveTor.Server;
 using Oblatix.CyveTor.Server.Host.WindowsService;
@@ -13,7 +14,7 @@ namespace Server.Shell
     {
         /// <summary>
         /// Reads appsettings.json beside the program, the environment and the command line, starts
-        /// the server and runs it until Ctrl+C (or the Windows service stop command).
+        /// the server and runs it until Ctrl+C or SIGTERM (or the Windows service stop command).
         /// </summary>
         public static void Main(string[] args)
         {
@@ -44,13 +45,21 @@ namespace Server.Shell
             else
             {
                 using var cancellationTokenSource = new CancellationTokenSource();
+                var reason = "Ctrl+C";
                 Console.CancelKeyPress += (_, e) =>
                 {
                     e.Cancel = true;
                     cancellationTokenSource.Cancel();
                 };
+                // Service managers stop a program with SIGTERM: it stops the server as Ctrl+C does.
+                using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+                {
+                    context.Cancel = true;
+                    reason = "SIGTERM";
+                    cancellationTokenSource.Cancel();
+                });
                 controller.Start(cancellationTokenSource.Token);
-                controller.Stop("Ctrl+C");
+                controller.Stop(reason);
             }
 
             controller.Shutdown();

@@ -98,20 +98,20 @@ public class AdminSettingsTests
             folder = server.Folder;
             var admin = server.Client();
             await admin.PostAsync("/ui-api/screenshotsSettings?screenshotsEnabled=true&path=/shots&isPathDefault=false&daysLimitValue=7", null);
-            Assert.Equal("{\"enabled\":true,\"dir\":\"/shots\",\"keepDays\":7}", await admin.GetStringAsync("/ui-api/screenshotsSettings"));
+            Assert.Equal(JObject.Parse("{\"enabled\":true,\"dir\":\"/shots\",\"keepDays\":7}").ToString(), await admin.GetStringAsync("/ui-api/screenshotsSettings"));
             await admin.PostAsync("/ui-api/screenshotsSettings?screenshotsEnabled=false", null);
         }
 
         using (var server = new TestServer(folder: folder))
         {
-            Assert.Equal("{\"enabled\":false,\"dir\":\"/shots\",\"keepDays\":7}", await server.Client().GetStringAsync("/ui-api/screenshotsSettings"));
+            Assert.Equal(JObject.Parse("{\"enabled\":false,\"dir\":\"/shots\",\"keepDays\":7}").ToString(), await server.Client().GetStringAsync("/ui-api/screenshotsSettings"));
         }
 
         using (var server = new TestServer(new() { ["Server:AuthenticationType"] = "OpenIdConnect" }, folder))
         {
             var admin = server.Client();
             await admin.PostAsync("/ui-api/screenshotsSettings?screenshotsEnabled=true&path=/other&daysLimitValue=1", null);
-            Assert.Equal("{\"enabled\":false,\"dir\":null,\"keepDays\":null}", await admin.GetStringAsync("/ui-api/screenshotsSettings"));
+            Assert.Equal(JObject.Parse("{\"enabled\":false,\"dir\":null,\"keepDays\":null}").ToString(), await admin.GetStringAsync("/ui-api/screenshotsSettings"));
         }
     }
 

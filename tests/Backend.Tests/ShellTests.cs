@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
 using System.Text;
 using Autofac;
 using Microsoft.ApplicationInsights.Channel;
@@ -15,22 +18,45 @@ namespace Backend.Tests;
 public class ShellTests
 {
     [Fact]
-    public async Task ServerStartsAnswersAndStops()
+    public async Task ServerStartsAnswersAndStopsOnSigterm()
     {
-        string folder;
-        using (var server = new TestServer())
+        var folder = Directory.CreateTempSubdirectory("cyvetor-").FullName;
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "Backend.dll"), $"--Server:DataDir={folder}/Data", $"--Server:LogsDir={folder}/Logs", $"--Server:Url={url}" })
         {
-            folder = server.Folder;
-            using var client = new HttpClient();
-            var response = await client.GetAsync(server.Url + "/no-such-path");
-            Assert.Equal(System.Net.HttpStatusCode.NotFound, response.StatusCode);
-            Assert.True(File.Exists(Path.Combine(folder, "Data", "CyveTor.db")));
+            start.ArgumentList.Add(argument);
         }
 
-        var log = File.ReadAllText(Path.Combine(folder, "Logs", "server.log"));
-        Assert.Contains("Stopping server (test)", log);
-        Assert.Contains("Application stopped.", log);
+        using var server = Process.Start(start)!;
+        var output = server.StandardOutput.ReadToEndAsync();
+        using var client = new HttpClient();
+        HttpResponseMessage? response = null;
+        for (var i = 0; i < 100 && response == null; i++)
+        {
+            try
+            {
+                response = await client.GetAsync(url + "/no-such-path");
+            }
+            catch (HttpRequestException)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, response!.StatusCode);
+        Assert.Equal(0, kill(server.Id, 15));
+        Assert.True(server.WaitForExit(30_000));
+        Assert.Contains("CyveTor Server 1.0.0 started.", await output);
+        Assert.Contains("CyveTor Server 1.0.0 stopped.", await output);
+        Assert.Contains("Stopping server (SIGTERM)", File.ReadAllText(Path.Combine(folder, "Logs", "server.log")));
     }
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int kill(int pid, int signal);
 
     [Fact]
     public void DataProtectionKeysAreEncryptedKeptAndCorruptOnesRemoved()
@@ -128,9 +154,13 @@ public class ShellTests
     }
 
     [Fact]
-    public void LicenseKeyHashIsTheBase64Md5OfTheKey()
+    public void LicenseKeyHashIsTheBase64Md5OfTheKeyFromManyThreads()
     {
         Assert.Equal("CY9rzUYh03PK3k6DJie09g==", LicenseKeyHashGenerator.GenerateHash("test"));
+        var keys = Enumerable.Range(0, 20_000).Select(i => $"key-{i}").ToArray();
+        var hashes = new string[keys.Length];
+        Parallel.For(0, keys.Length, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i => hashes[i] = LicenseKeyHashGenerator.GenerateHash(keys[i]));
+        Assert.Equal(keys.Select(k => Convert.ToBase64String(MD5.HashData(Encoding.UTF8.GetBytes(k)))), hashes);
     }
 
     [Fact]

@@ -15,12 +15,11 @@ namespace Server.Shell
     {
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllers(options =>
-                {
-                    options.OutputFormatters.Add(UiRequestJsonOutputFormatter.Default);
-                    options.Filters.Add<ExceptionStatusFilter>();
-                })
-                .AddNewtonsoftJson();
+            services.AddControllers(options => options.Filters.Add<ExceptionStatusFilter>())
+                .AddNewtonsoftJson()
+                // AddNewtonsoftJson removes the System.Text.Json formatters, so the shared one goes in
+                // after it, ahead of the Newtonsoft formatter that it puts last.
+                .AddMvcOptions(options => options.OutputFormatters.Insert(options.OutputFormatters.Count - 1, UiRequestJsonOutputFormatter.Default));
             services.AddCyveTorDataProtection(container);
             services.AddApplicationInsightsTelemetry();
             services.Configure<AppInsightsSamplingSettings>(configuration.GetSection("AppInsightsSampling"));

@@ -35,6 +35,7 @@ namespace Oblatix.CyveTor.Server.ClientSettings
     }
 
     [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    [System.Text.Json.Serialization.JsonConverter(typeof(System.Text.Json.Serialization.JsonStringEnumConverter))]
     public enum ClientValidStatus
     {
         Valid,

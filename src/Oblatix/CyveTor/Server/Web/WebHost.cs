@@ -43,7 +43,7 @@ public class WebHost(ILifetimeScope lifetimeScope, GlobalAppSettings appSettings
         _host = Microsoft.Extensions.Hosting.Host.CreateDefaultBuilder()
             .UseServiceProviderFactory(new AutofacChildLifetimeScopeServiceProviderFactory(lifetimeScope))
             .ConfigureAppConfiguration(c => c.AddConfiguration(appSettings.Configuration))
-            .ConfigureLogging(l => l.ClearProviders().AddProvider(fileLoggerWriter))
+            .ConfigureLogging(l => l.ClearProviders())
             .ConfigureWebHostDefaults(web => web
                 .UseUrls(Url)
                 .UseStartup(context => (TStartup)ActivatorUtilities.CreateInstance(new AutofacServiceProvider(lifetimeScope), typeof(TStartup), context.Configuration))
