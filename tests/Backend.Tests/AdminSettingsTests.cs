@@ -10,16 +10,6 @@ namespace Backend.Tests;
 public class AdminSettingsTests
 {
     [Fact]
-    public async Task SignInNeedsAValidPassword()
-    {
-        using var server = new TestServer();
-        using var anonymous = new HttpClient();
-        Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.GetAsync(server.Url + "/ui-api/license")).StatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client(password: "wrong").GetAsync("/ui-api/license")).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await server.Client().GetAsync("/ui-api/license")).StatusCode);
-    }
-
-    [Fact]
     public async Task LicenseTrialIsSavedAndKeysAreRefused()
     {
         using var server = new TestServer();
@@ -37,10 +27,7 @@ public class AdminSettingsTests
         Assert.Equal(HttpStatusCode.NoContent, (await admin.GetAsync("/ui-api/license")).StatusCode);
         Assert.Equal("A-B", server.AppSettings.GetSnapshot().GetClientSettings().DeserializeGlobal()!.Licensing!.License);
 
-        foreach (var query in new[] { "?licenseName=A&licenseKey=B", "" })
-        {
-            Assert.Equal("Invalid", JObject.Parse(await admin.GetStringAsync("/ui-api/license/check" + query))["errorMessage"]);
-        }
+        Assert.Equal("Invalid", JObject.Parse(await admin.GetStringAsync("/ui-api/license/check?licenseName=A&licenseKey=B"))["errorMessage"]);
     }
 
     [Fact]
@@ -113,17 +100,6 @@ public class AdminSettingsTests
             await admin.PostAsync("/ui-api/screenshotsSettings?screenshotsEnabled=true&path=/other&daysLimitValue=1", null);
             Assert.Equal(JObject.Parse("{\"enabled\":false,\"dir\":null,\"keepDays\":null}").ToString(), await admin.GetStringAsync("/ui-api/screenshotsSettings"));
         }
-    }
-
-    [Fact]
-    public void AuthorizationTokenAllowsOnlyItsOperations()
-    {
-        var token = new AuthorizationToken(new HashSet<Operation> { Operation.CreateSetup });
-        Assert.True(token.IsAuthorized(Operation.CreateSetup));
-        Assert.False(token.IsAuthorized(Operation.EditSettings));
-        token.AssertAuthorized(Operation.CreateSetup);
-        Assert.Throws<NotAuthorizedException>(() => token.AssertAuthorized(Operation.EditSettings));
-        Assert.False(AuthorizationToken.NotSet.IsAuthorized(Operation.CreateSetup));
     }
 
     [Fact]

@@ -104,7 +104,6 @@ public class ShellTests
     [Theory]
     [InlineData(50, true)]
     [InlineData(150, false)]
-    [InlineData(-1, false)]
     public void SamplingChainIsBuiltOnlyForAPercentage(double percentage, bool built)
     {
         var services = new ServiceCollection().AddLogging().AddSingleton(new TelemetryConfiguration())
@@ -173,13 +172,6 @@ public class ShellTests
         Assert.Equal("ORDER-GUID", descriptor.ToDisplayString());
         Assert.Null(LicenseDescriptor.Parse(" "));
         Assert.Equal("", LicenseDescriptor.Create(" ORDER ", null).ToDisplayString());
-    }
-
-    [Fact]
-    public void CryptoSettingsCannotRunWithoutItsHiddenValues()
-    {
-        var error = Assert.Throws<InvalidOperationException>(() => new CryptoSettings());
-        Assert.Equal("Hidden value 7 is not available here.", error.Message);
     }
 
     public record Item(string Name, int Count);

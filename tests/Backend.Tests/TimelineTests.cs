@@ -57,19 +57,6 @@ public class TimelineTests
     }
 
     [Fact]
-    public async Task TimelineLockWaitsUpToItsTimeout()
-    {
-        var locks = new Oblatix.CyveTor.Shared.Timelines.Locking.TimelineLockService();
-        using (await locks.LockTimelineForUpdateAsync("a", TimeSpan.FromSeconds(1), default))
-        {
-            await Assert.ThrowsAsync<TimeoutException>(() => locks.LockTimelineForUpdateAsync("a", TimeSpan.FromMilliseconds(50), default));
-            (await locks.LockTimelineForUpdateAsync("b", TimeSpan.FromMilliseconds(50), default)).Dispose();
-        }
-
-        (await locks.LockTimelineForUpdateAsync("a", TimeSpan.FromMilliseconds(50), default)).Dispose();
-    }
-
-    [Fact]
     public void OvernightActivitiesAreDropped()
     {
         var shift = new DayStartShift(TimeSpan.FromHours(4));

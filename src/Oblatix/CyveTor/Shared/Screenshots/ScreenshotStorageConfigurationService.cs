@@ -4,8 +4,8 @@ using Oblatix.CyveTor.Shared.StartupServices;
 namespace Oblatix.CyveTor.Shared.Screenshots;
 
 /// <summary>
-/// Prepares the screenshot storage of the configured provider (only LocalDisk here): the screenshot
-/// folder exists once the server has started.
+/// Prepares the screenshot storage of the default provider (LocalDisk): the screenshot folder exists
+/// once the server has started.
 /// </summary>
 public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings) : IStartupService
 {
@@ -13,12 +13,6 @@ public class ScreenshotStorageConfigurationService(GlobalAppSettings appSettings
 
     public Task StartAsync(CancellationToken cancellationToken)
     {
-        var providerName = appSettings.GetSnapshot().GetScreenshotsSettings().StorageProvider ?? DefaultProviderName;
-        if (providerName != "LocalDisk")
-        {
-            throw new NotSupportedException($"Screenshot storage provider '{providerName}' is not supported.");
-        }
-
         Directory.CreateDirectory(appSettings.GetSnapshot().ScreenshotsDir());
         return Task.CompletedTask;
     }

@@ -63,8 +63,6 @@ public interface IUserSource
     bool IsDeleted => false;
     int? TagCombinationId => null;
     string? ExternalId => null;
-
-    Task<UserDetails?> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken) => Task.FromResult<UserDetails?>(null);
 }
 
 /// <summary>
@@ -209,11 +207,6 @@ public class CyveTorUser(string username, string? displayName = null, string? pa
     public string? Middlename { get; init; }
     public string? Lastname { get; init; }
     public int? TagCombinationId { get; init; }
-
-    /// <summary>
-    /// The username of a CyveTor user is its e-mail address.
-    /// </summary>
-    public bool ValidateEmail() => System.Net.Mail.MailAddress.TryCreate(Username, out var address) && address.Address == Username;
 }
 
 public record GetOrCreateUserResult(bool Created, ServerUser User);

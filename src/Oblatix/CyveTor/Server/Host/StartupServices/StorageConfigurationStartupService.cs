@@ -6,8 +6,8 @@ using Oblatix.CyveTor.Shared.StartupServices;
 namespace Oblatix.CyveTor.Server.Host.StartupServices;
 
 /// <summary>
-/// Opens the storage of the configured provider (only SQLite here), creates its tables, and
-/// attaches it to the settings as their store.
+/// Opens the storage of the default provider (SQLite), creates its tables, and attaches it to the
+/// settings as their store.
 /// </summary>
 public class StorageConfigurationStartupService(GlobalAppSettings appSettings, DbContext dbContext) : IStartupService
 {
@@ -15,12 +15,6 @@ public class StorageConfigurationStartupService(GlobalAppSettings appSettings, D
 
     public async Task StartAsync(CancellationToken cancellationToken)
     {
-        var providerName = appSettings.GetSnapshot().Get<string>("StorageProvider") ?? DefaultProviderName;
-        if (providerName != "SQLite")
-        {
-            throw new NotSupportedException($"Storage provider '{providerName}' is not supported.");
-        }
-
         using var reader = new StreamReader(typeof(DbContext).Assembly.GetManifestResourceStream("Backend.Schema.sql")!);
         await dbContext.ExecuteAsync(await reader.ReadToEndAsync(cancellationToken), null, cancellationToken);
         appSettings.Store = dbContext;
