@@ -1,13 +1,6 @@
 using System.Security.Cryptography;
 using System.Xml;
 
-internal enum CipherKind
-{
-    None,
-    Aes,
-    TripleDes
-}
-
 /// <summary>
 /// The RSA provider and Base64 values of CryptoSettings in its XML form.
 /// </summary>
@@ -38,24 +31,5 @@ internal static class CryptoHelper
         writer.WriteStartElement(elementName);
         writer.WriteRaw(provider.ToXmlString(full));
         writer.WriteEndElement();
-    }
-}
-
-internal static class KeyLoader
-{
-    /// <summary>
-    /// Fills Key and Salt together: a new random salt, and a key of KeyLength bits derived from the
-    /// description with it. Without a description no key is available.
-    /// </summary>
-    internal static void xax(CryptoSettings settings)
-    {
-        if (string.IsNullOrEmpty(settings.Description))
-        {
-            throw new InvalidOperationException("No key is available: the description is not set.");
-        }
-
-        var salt = RandomNumberGenerator.GetBytes(16);
-        settings.Key = Rfc2898DeriveBytes.Pbkdf2(settings.Description, salt, 100_000, HashAlgorithmName.SHA256, settings.KeyLength / 8);
-        settings.Salt = salt;
     }
 }

@@ -7,14 +7,3 @@ internal static partial class LockSecretConverter
 
     internal static string DecodeBase64(string value) => Encrypt(value);
 }
-
-internal static class LockSecretExtensions
-{
-    internal static string Encrypt(this string value) => LockSecretConverter.Encrypt(value);
-
-    internal static string PrepareForStorage(this string value) => LockSecretConverter.Encrypt(value);
-
-    internal static string Decrypt(this string value) => LockSecretConverter.Decrypt(value);
-
-    internal static string DecryptWithConfigurationKey(this string value) => LockSecretConverter.Decrypt(value);
-}

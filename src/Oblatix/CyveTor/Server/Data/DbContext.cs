@@ -34,13 +34,3 @@ public class DbContext(string path)
         return (await connection.QueryAsync<T>(new CommandDefinition(query, parameters, cancellationToken: cancellationToken))).ToArray();
     }
 }
-
-/// <summary>
-/// Reads and writes a column that holds the value as JSON.
-/// </summary>
-public class JsonTypeHandler<T> : SqlMapper.TypeHandler<T>
-{
-    public override T? Parse(object value) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>((string)value);
-
-    public override void SetValue(System.Data.IDbDataParameter parameter, T? value) => parameter.Value = Newtonsoft.Json.JsonConvert.SerializeObject(value);
-}

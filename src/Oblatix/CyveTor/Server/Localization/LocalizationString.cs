@@ -2,11 +2,6 @@ using System.Globalization;
 
 namespace Oblatix.CyveTor.Server.Localization;
 
-public static class CustomFormatProvider
-{
-    public static CultureInfo CurrentCulture => CultureInfo.CurrentCulture;
-}
-
 /// <summary>
 /// Localized texts by key. This server ships its default texts only, so every key resolves to its
 /// default text.

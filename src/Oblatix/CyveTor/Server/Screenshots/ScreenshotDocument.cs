@@ -4,5 +4,3 @@ namespace Oblatix.CyveTor.Server.Screenshots;
 /// The screenshots of one environment (device) of a timeline.
 /// </summary>
 public record ScreenshotDocument(string EnvironmentId);
-
-public record ScreenshotModel(string Image);

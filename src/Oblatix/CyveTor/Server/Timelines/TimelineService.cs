@@ -39,7 +39,10 @@ public class TimelineService(DbContext dbContext) : ITimelineService
         {
             await SaveTimelineAsync(new Timeline
             {
-                TimelineKey = Guid.NewGuid().ToString("N"), OwnerId = request.UserId, UserId = request.UserId, SchemaName = ChangeLogSchemas.Tag.Type.Name
+                TimelineKey = Guid.NewGuid().ToString("N"),
+                OwnerId = request.UserId,
+                UserId = request.UserId,
+                SchemaName = ChangeLogSchemas.Tag.Type.Name
             }, cancellationToken);
         }
     }

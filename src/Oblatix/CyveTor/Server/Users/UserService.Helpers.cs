@@ -10,12 +10,6 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Users;
 
-public interface IUserService
-{
-    Task<Dictionary<int, IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(IEnumerable<ServerUser> users, int currentUserId,
-        CancellationToken cancellationToken = default);
-}
-
 /// <summary>
 /// The helpers that the shards of UserService call, over the stores it already has.
 /// </summary>
@@ -47,24 +41,4 @@ public partial class UserService
     }
 
     private Task<IGlobalAppSettingsSnapshot> GetSettingsAsync(CancellationToken cancellationToken) => Task.FromResult(_globalAppSettings.GetSnapshot());
-}
-
-public class UsersRepository(IUserDatabase userDatabase, IUserAccessor userAccessor)
-{
-    public Task<ServerUser> GetCurrentUserAsync(CancellationToken cancellationToken) => Task.FromResult(userAccessor.User);
-
-    /// <summary>
-    /// With requireActive, a deactivated or archived user is not returned.
-    /// </summary>
-    public async Task<ServerUser?> GetUserByUserIdAsync(int userId, bool requireActive, CancellationToken cancellationToken)
-    {
-        var user = await userDatabase.GetUserAsync(userId, cancellationToken);
-        return requireActive && user is { Deactivated: true } or { Archived: true } ? null : user;
-    }
-}
-
-public class ServerConfigurationService(UserService userService)
-{
-    public async Task<ServerConfiguration> GetConfigurationAsync(CancellationToken cancellationToken) =>
-        new(await userService.IsUserCountBelowLicenseLimitAsync(cancellationToken));
 }

@@ -139,10 +139,23 @@ public class WindowsUserFinder : IWindowsUserFinder
         string? Value(string name) => result.Properties[name].Count > 0 ? result.Properties[name][0]?.ToString() : null;
         return new ActiveDirectoryUser
         {
-            CommonName = Value("cn"), DisplayName = Value("displayName"), Email = Value("mail"), Firstname = Value("givenName"),
-            Middlename = Value("middleName"), Lastname = Value("sn"), Title = Value("personalTitle"), FullTitle = Value("description"),
-            Position = Value("title"), Department = Value("department"), Manager = Value("manager"), Phone = Value("mobile"),
-            Phone2 = Value("telephoneNumber"), FullAddress = Value("streetAddress"), City = Value("l"), Zip = Value("postalCode"), Country = Value("co")
+            CommonName = Value("cn"),
+            DisplayName = Value("displayName"),
+            Email = Value("mail"),
+            Firstname = Value("givenName"),
+            Middlename = Value("middleName"),
+            Lastname = Value("sn"),
+            Title = Value("personalTitle"),
+            FullTitle = Value("description"),
+            Position = Value("title"),
+            Department = Value("department"),
+            Manager = Value("manager"),
+            Phone = Value("mobile"),
+            Phone2 = Value("telephoneNumber"),
+            FullAddress = Value("streetAddress"),
+            City = Value("l"),
+            Zip = Value("postalCode"),
+            Country = Value("co")
         };
     }
 
@@ -152,17 +165,4 @@ public class WindowsUserFinder : IWindowsUserFinder
     /// </summary>
     public string? FindPersonFullNameByString(string? distinguishedName) =>
         distinguishedName?.Split(',').FirstOrDefault(p => p.TrimStart().StartsWith("CN=", StringComparison.OrdinalIgnoreCase))?.Trim()[3..];
-}
-
-public interface IWindowsUserFinder
-{
-    [SupportedOSPlatform("windows")]
-    WindowsUser? Find(string userName);
-
-    [SupportedOSPlatform("windows")]
-    WindowsUser? FindBySecurityId(string securityIdentifier);
-
-    ActiveDirectoryUser? FindUserByName(string login);
-
-    string? FindPersonFullNameByString(string? distinguishedName);
 }

@@ -7,27 +7,6 @@ using Oblatix.CyveTor.Shared.Logging;
 
 namespace Oblatix.CyveTor.Server.Web;
 
-public interface IWebHost
-{
-    string Url { get; }
-
-    void Initialize<TStartup>(Assembly[] additionalControllerAssemblies, FileLoggerWriter fileLoggerWriter) where TStartup : class;
-
-    bool Start();
-
-    void Stop(string reason);
-}
-
-/// <summary>
-/// Serves static files from the wwwroot folder beside the program, when there is one.
-/// </summary>
-public static class FileServer
-{
-    public static string RootDirectory { get; private set; } = "";
-
-    public static void Initialize(GlobalAppSettings appSettings) => RootDirectory = Path.GetFullPath("wwwroot");
-}
-
 /// <summary>
 /// Kestrel on the configured URL; ASP.NET resolves its services from a child scope of the program's
 /// container, so controllers get the same singletons as the rest of the program.

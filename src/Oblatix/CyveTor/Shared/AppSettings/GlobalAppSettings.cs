@@ -4,16 +4,6 @@ using Oblatix.CyveTor.Server.Data;
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
 /// <summary>
-/// A settings scope such as Global or User:&lt;id&gt;; its text is the key of its values in the store.
-/// </summary>
-public record SettingsScope(string Type, string? Id = null)
-{
-    public static readonly SettingsScope Global = new("Global");
-
-    public override string ToString() => Id == null ? Type : $"{Type}:{Id}";
-}
-
-/// <summary>
 /// Reads settings from the store of JSON values per scope first, then from configuration. The store
 /// is the Settings table of the SQLite file, attached once storage has been opened.
 /// </summary>
@@ -74,84 +64,5 @@ public class GlobalAppSettings
         await store.ExecuteAsync("DELETE FROM Settings WHERE Scope = @Scope", new { Scope = scope.ToString() }, cancellationToken);
         await store.ExecuteAsync("INSERT INTO Settings (Scope, Key, Value) VALUES (@Scope, @Key, @Value)",
             values.Select(v => new { Scope = scope.ToString(), v.Key, Value = v.Value.ToString(Newtonsoft.Json.Formatting.None) }), cancellationToken);
-    }
-}
-
-public record ActiveDirectoryDomainSettings(string DomainName);
-
-public static class SettingsScopes
-{
-    public static SettingsScope[] User(int userId) => [new SettingsScope("User", userId.ToString()), SettingsScope.Global];
-}
-
-public enum DeleteOptions
-{
-    User
-}
-
-public interface IGlobalAppSettingsSnapshot
-{
-    /// <summary>
-    /// The stored value of the key, else the configuration value, else default.
-    /// </summary>
-    T? Get<T>(string key);
-}
-
-public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDisposable
-{
-    void Set<T>(string key, T value);
-
-    /// <summary>
-    /// Removes the key from this scope; the value falls back to configuration.
-    /// </summary>
-    void Delete(string key, DeleteOptions options);
-
-    IEnumerable<string> GetAllRootKeys();
-
-    Task CommitAsync(CancellationToken cancellationToken = default);
-}
-
-internal class GlobalAppSettingsSnapshot(IConfiguration configuration, Dictionary<string, JToken> values) : IGlobalAppSettingsSnapshot
-{
-    protected Dictionary<string, JToken> Values { get; } = values;
-
-    public T? Get<T>(string key)
-    {
-        if (Values.TryGetValue(key, out var value))
-        {
-            return value.ToObject<T>();
-        }
-
-        var section = configuration.GetSection("Server").GetSection(key);
-        return section.Exists() ? section.Get<T>() : default;
-    }
-}
-
-/// <summary>
-/// Edits a copy of one scope's values; nothing is stored before CommitAsync.
-/// </summary>
-internal class GlobalAppSettingsUpdater(GlobalAppSettings settings, SettingsScope scope, Dictionary<string, JToken> values)
-    : GlobalAppSettingsSnapshot(settings.Configuration, values), IGlobalAppSettingsUpdater
-{
-    public void Set<T>(string key, T value)
-    {
-        if (value == null)
-        {
-            Values.Remove(key);
-        }
-        else
-        {
-            Values[key] = JToken.FromObject(value);
-        }
-    }
-
-    public void Delete(string key, DeleteOptions options) => Values.Remove(key);
-
-    public IEnumerable<string> GetAllRootKeys() => Values.Keys.ToArray();
-
-    public Task CommitAsync(CancellationToken cancellationToken = default) => settings.WriteAsync(scope, Values, cancellationToken);
-
-    public void Dispose()
-    {
     }
 }

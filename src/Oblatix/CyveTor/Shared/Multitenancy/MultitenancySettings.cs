@@ -2,21 +2,6 @@ using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Shared.Multitenancy;
 
-public enum MultitenancyMode
-{
-    Hub
-}
-
-public interface IMultitenancySettings
-{
-    bool Enabled { get; }
-
-    /// <summary>
-    /// Whether the billing requirements of the mode apply.
-    /// </summary>
-    Func<MultitenancyMode, bool> BillingRequirementsMode { get; }
-}
-
 /// <summary>
 /// From the settings: MultitenancyEnabled, and BillingMode (Hub) only where it is configured.
 /// </summary>

@@ -17,11 +17,3 @@ public static class Profiler
         public void Dispose() => ApplicationLog.WriteInfo("Task {0} took {1} ms", Name, Stopwatch.ElapsedMilliseconds);
     }
 }
-
-public static class ProfilerController
-{
-    /// <summary>
-    /// Ends profiling for the run and logs how long the application ran.
-    /// </summary>
-    public static void Stop(Func<TimeSpan> getAppTime) => ApplicationLog.WriteInfo("Application ran for {0}", getAppTime());
-}

@@ -2,13 +2,6 @@ using Oblatix.CyveTor.Shared.Logging;
 
 namespace Oblatix.CyveTor.Shared.StartupServices;
 
-public interface IStartupService
-{
-    Task StartAsync(CancellationToken cancellationToken);
-
-    Task StopAsync(CancellationToken cancellationToken);
-}
-
 /// <summary>
 /// Starts the startup services in their registration order and stops them in reverse.
 /// </summary>

@@ -1,0 +1,6 @@
+internal enum CipherKind
+{
+    None,
+    Aes,
+    TripleDes
+}

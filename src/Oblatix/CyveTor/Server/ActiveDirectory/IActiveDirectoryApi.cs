@@ -1,0 +1,5 @@
+namespace Oblatix.CyveTor.Server.ActiveDirectory;
+
+public interface IActiveDirectoryApi
+{
+}

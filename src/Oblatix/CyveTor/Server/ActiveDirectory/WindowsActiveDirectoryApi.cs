@@ -1,0 +1,11 @@
+using System.Runtime.Versioning;
+
+namespace Oblatix.CyveTor.Server.ActiveDirectory;
+
+/// <summary>
+/// The Active Directory of the forest this Windows host belongs to.
+/// </summary>
+[SupportedOSPlatform("windows")]
+public class WindowsActiveDirectoryApi : IActiveDirectoryApi
+{
+}

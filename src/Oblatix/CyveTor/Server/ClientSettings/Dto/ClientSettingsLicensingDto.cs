@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.ClientSettings.Dto;
+
+public class ClientSettingsLicensingDto
+{
+    public string? License { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
+
+public record TagCombinationData(int? TagCombinationId, bool IsActive);

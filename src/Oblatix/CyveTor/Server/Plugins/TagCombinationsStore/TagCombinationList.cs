@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
+
+public record TagCombinationList(int Id, int UserId, TagCombinationData[] Combinations);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Resources;
+
+public record GroupListResource(string? Color, string[] GroupIds);

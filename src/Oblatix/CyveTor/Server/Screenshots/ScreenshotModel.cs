@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Screenshots;
+
+public record ScreenshotModel(string Image);

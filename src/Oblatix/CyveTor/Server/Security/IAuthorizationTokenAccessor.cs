@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.Security;
+
+public interface IAuthorizationTokenAccessor
+{
+    AuthorizationToken Token { get; }
+}

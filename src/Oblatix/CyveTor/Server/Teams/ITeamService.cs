@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.Teams;
+
+public interface ITeamService
+{
+    Team[] GetTeams();
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Users;
+
+public record ServerConfiguration(bool IsUserCountBelowLicenseLimit);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.AppSettings;
+
+public record ActiveDirectoryDomainSettings(string DomainName);

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.AppSettings;
+
+public enum DeleteOptions
+{
+    User
+}

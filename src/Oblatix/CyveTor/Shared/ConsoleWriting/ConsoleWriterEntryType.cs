@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.ConsoleWriting;
+
+public enum ConsoleWriterEntryType
+{
+    Info,
+    Warning,
+    Error
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Helpers.ActivityWithTime;
+
+public enum ActivityWithTimeOrder
+{
+    Chronological
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.SystemInformation;
+
+public enum HostEnvironmentType
+{
+    Console,
+    WindowsService
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
+
+public record Activity(string? Notes);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Timelines;
+
+public record CreateSingleUserTimelineRequest(int UserId);

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Ui;
+
+public enum UiRequestAccess
+{
+    Authenticated,
+    NotAuthenticated
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public record GetOrCreateUserResult(bool Created, ServerUser User);

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public interface IUserAccessor
+{
+    ServerUser User { get; }
+}

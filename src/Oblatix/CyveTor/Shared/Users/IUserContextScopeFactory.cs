@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public interface IUserContextScopeFactory
+{
+    UserContextScope CurrentResolved { get; }
+
+    IDisposable Create(UserContext userContext);
+}

@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public enum LocalOrActiveDirectoryAccount
+{
+    Unspecified,
+    Local,
+    ActiveDirectory
+}
