@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Linq;
 using Autofac;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
@@ -82,6 +83,14 @@ public class ShellTests
         File.WriteAllText(corrupted, "not a key");
         Protector().Protect("other");
         Assert.False(File.Exists(corrupted));
+
+        var element = new XElement("key", "same");
+        Assert.NotEqual(XmlEncryptor.Encrypt(element), XmlEncryptor.Encrypt(element));
+        // Key files written with the process-wide IV alone are still read.
+        using var aes = Aes.Create();
+        XmlEncryptor.SetKey(aes.Key);
+        XmlEncryptor.SetIv(aes.IV);
+        Assert.Equal("old", XmlEncryptor.Decrypt(aes.EncryptCbc("<key>old</key>"u8, aes.IV)).Value);
     }
 
     [Fact]

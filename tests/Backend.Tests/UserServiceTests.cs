@@ -12,6 +12,7 @@ using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Users.Filtering;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Models.ActiveDirectory;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -216,6 +217,28 @@ public class UserServiceTests
         Assert.Equal(new[] { "DOM\\jdoe", "DOM\\jdoe_old", "DOM\\jdoe_old1" },
             (await Database.GetAllUsersAsync(default)).Where(u => u.UserType == UserType.Windows).Select(u => u.Username));
         Assert.All((await Database.GetAllUsersAsync(default)).Where(u => u.UserType == UserType.Windows), u => Assert.Equal("j@example.com", u.Email));
+
+        using (var updater = await _services.GetRequiredService<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+        {
+            updater.Set("AuthenticationType", "Windows");
+            await updater.CommitAsync();
+        }
+
+        await Database.SaveAsync(ServerUser.CreateNew(UserType.Windows, "S-4", "DOM\\ann", "Ann"), default);
+        await Database.SaveAsync(ServerUser.CreateNew(UserType.Windows, "S-5", "dom\\ANN", "Ann"), default);
+        await ActivatorUtilities.CreateInstance<UserService>(_services, new TestDirectory(new WindowsUser("S-5", "DOM\\ann"))).RenameDuplicateUsernames(default);
+        Assert.Equal(new[] { "DOM\\ann_old", "dom\\ANN" }, (await Database.GetAllUsersAsync(default)).Where(u => u.UserKey is "S-4" or "S-5").Select(u => u.Username));
+    }
+
+    [Fact]
+    public async Task DirectoryDetailsUpdateEveryUserTheDirectoryStillHas()
+    {
+        var gone = await Database.SaveAsync(ServerUser.CreateNew(UserType.Windows, "S-1", "DOM\\gone", "Gone") with { ActiveDirectoryName = "DOM\\gone" }, default);
+        var anna = await Database.SaveAsync(ServerUser.CreateNew(UserType.Windows, "S-2", "DOM\\anna", "Anna") with { ActiveDirectoryName = "DOM\\anna" }, default);
+        var directory = new TestDirectory(null, "DOM\\anna", new ActiveDirectoryUser { Email = "anna@example.com", Firstname = "Anna", Lastname = "Berg" });
+        await ActivatorUtilities.CreateInstance<UserService>(_services, directory).UpdateUserDetailsFromActiveDirectoryAsync(new[] { gone, anna }, default);
+        Assert.Equal(gone, await StoredAsync(gone.UserId));
+        Assert.Equal(("anna@example.com", "Anna Berg"), ((await StoredAsync(anna.UserId)).Email, (await StoredAsync(anna.UserId)).FullName));
     }
 
     [Fact]
@@ -252,5 +275,20 @@ public class UserServiceTests
         var error = new Exception("boom");
         Assert.StartsWith("Error on timeline laptop, admin, Laptop, ComputerUsage. System.Exception: boom", await helper.CreateTimelineErrorMessageAsync(error, "laptop", default));
         Assert.StartsWith("Error on timeline unknown. System.Exception: boom", await helper.CreateTimelineErrorMessageAsync(error, "unknown", default));
+    }
+
+    /// <summary>
+    /// The Windows directory, which this machine does not have: it finds the one account and the one
+    /// entry it is given.
+    /// </summary>
+    private class TestDirectory(WindowsUser? account, string? entryLogin = null, ActiveDirectoryUser? entry = null) : IWindowsUserFinder
+    {
+        public WindowsUser? Find(string userName) => account;
+
+        public WindowsUser? FindBySecurityId(string securityIdentifier) => null;
+
+        public ActiveDirectoryUser? FindUserByName(string login) => login == entryLogin ? entry : null;
+
+        public string? FindPersonFullNameByString(string? distinguishedName) => null;
     }
 }

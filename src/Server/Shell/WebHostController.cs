@@ -90,7 +90,7 @@ namespace Server.Shell
                     {
                         // Each service gets up to one minute, but the whole wait is cut off after
                         // three minutes so a hung service cannot block shutdown forever.
-                        var cts = new CancellationTokenSource();
+                        using var cts = new CancellationTokenSource();
                         cts.CancelAfter(TimeSpan.FromMinutes(3));
                         _startupServiceController?.StopAllServicesAsync(TimeSpan.FromMinutes(1), cts.Token)
                             .Wait(cts.Token);

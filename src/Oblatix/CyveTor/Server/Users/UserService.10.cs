@@ -74,7 +74,7 @@ public partial class UserService : IUserService
                 throw new ArgumentException("UnlockUser arguments are missing.");
             }
 
-            var users = await this._userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), default).ConfigureAwait(false);
+            var users = await this._userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken).ConfigureAwait(false);
             var dbUser = users.SingleOrDefault();
             // A missing user, a user with no stored lock secret and a wrong secret all return null
             // alike, so callers cannot tell these apart. The stored secret is decrypted before

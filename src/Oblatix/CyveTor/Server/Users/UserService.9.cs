@@ -30,7 +30,7 @@ public partial class UserService : IUserService
 
 			var activeUser =
 				windowsUser is not null
-					? usersForSingleUsername.SingleOrDefault(x => x.Username.Equals(windowsUser.Username, StringComparison.OrdinalIgnoreCase))
+					? usersForSingleUsername.SingleOrDefault(x => x.UserKey == windowsUser.UserKey)
 					: null;
 
 			// With no directory match, or when authentication is not Windows, the first stored

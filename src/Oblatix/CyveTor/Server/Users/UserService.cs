@@ -200,6 +200,11 @@ namespace Oblatix.CyveTor.Server.Users
             foreach (var user in users.Where(x => !string.IsNullOrEmpty(x.ActiveDirectoryName)))
             {
                 var userDetails = _windowsUserFinder.FindUserByName(user.ActiveDirectoryName!);
+                if (userDetails == null)
+                {
+                    continue;
+                }
+
                 var managerFullname = _windowsUserFinder.FindPersonFullNameByString(userDetails.Manager);
                 ServerUser? manager = null;
                 if(!string.IsNullOrEmpty(managerFullname))

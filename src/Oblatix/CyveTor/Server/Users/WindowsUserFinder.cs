@@ -87,7 +87,7 @@ public class WindowsUserFinder : IWindowsUserFinder
         try
         {
             using var context = new System.DirectoryServices.AccountManagement.PrincipalContext(contextType);
-            var user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(context, identity);
+            using var user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(context, identity);
             if (user != null)
             {
                 // Falls back to the account name when no display name is set; the e-mail may be

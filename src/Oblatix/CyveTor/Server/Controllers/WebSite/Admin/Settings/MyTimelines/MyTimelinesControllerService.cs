@@ -57,17 +57,17 @@ public class MyTimelinesControllerService
             throw new OperationValidationException("Cannot merge same timeline!");
         }
 
-        // Each lock waits up to 10 seconds and is released before the next is taken, so the two
-        // timelines are never locked at the same time.
-        using (await _timelineLockService.LockTimelineForUpdateAsync(serverTagTimeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false))
-        {
-            await _tagImportService.ImportFromTimelineAsync(serverTagTimeline, sourceTimeline, TagMode.Replace, cancellationToken).ConfigureAwait(false);
-        }
-
-        // Deletion happens only after the import has finished. If the import throws, the source
-        // timeline is kept.
+        // Each lock waits up to 10 seconds. The source stays locked from the import until it is
+        // deleted, so no tag reaches it in between; the server tag timeline is locked for the import.
         using (await _timelineLockService.LockTimelineForUpdateAsync(sourceTimeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false))
         {
+            using (await _timelineLockService.LockTimelineForUpdateAsync(serverTagTimeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false))
+            {
+                await _tagImportService.ImportFromTimelineAsync(serverTagTimeline, sourceTimeline, TagMode.Replace, cancellationToken).ConfigureAwait(false);
+            }
+
+            // Deletion happens only after the import has finished. If the import throws, the source
+            // timeline is kept.
             await _timelineService.DeleteTimelineAsync(sourceTimeline.TimelineKey, "Merged into server tag timeline", null, cancellationToken).ConfigureAwait(false);
         }
     }
