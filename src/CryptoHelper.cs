@@ -6,12 +6,12 @@ using System.Xml;
 /// </summary>
 internal static class CryptoHelper
 {
-    internal static RSACryptoServiceProvider xcl() => new();
+    internal static RSACryptoServiceProvider CreateProvider() => new();
 
     /// <summary>
     /// Reads the provider's key from the element, which holds the provider's own key XML.
     /// </summary>
-    internal static void xce(RSACryptoServiceProvider provider, XmlReader reader, string elementName)
+    internal static void ReadProvider(RSACryptoServiceProvider provider, XmlReader reader, string elementName)
     {
         if (reader.Name != elementName)
         {
@@ -21,12 +21,12 @@ internal static class CryptoHelper
         provider.FromXmlString(reader.ReadInnerXml());
     }
 
-    internal static byte[] xcb(XmlReader reader, string elementName) => Convert.FromBase64String(reader.ReadElementString(elementName));
+    internal static byte[] ReadBase64(XmlReader reader, string elementName) => Convert.FromBase64String(reader.ReadElementString(elementName));
 
     /// <summary>
     /// Writes the provider's key into the element: the public key, or with full the private key too.
     /// </summary>
-    internal static void xcd(RSACryptoServiceProvider provider, XmlWriter writer, string elementName, bool full)
+    internal static void WriteProvider(RSACryptoServiceProvider provider, XmlWriter writer, string elementName, bool full)
     {
         writer.WriteStartElement(elementName);
         writer.WriteRaw(provider.ToXmlString(full));

@@ -18,7 +18,7 @@ internal class CryptoSettings
     /// The provider is created with the instance and replaced whenever the description changes, so
     /// callers should not keep a reference obtained from CryptoProvider across such a change.
     /// </summary>
-    RSACryptoServiceProvider cryptoProvider = CryptoHelper.xcl();
+    RSACryptoServiceProvider cryptoProvider = CryptoHelper.CreateProvider();
     byte[] key;
     byte[] salt;
     public string Title
@@ -39,7 +39,7 @@ internal class CryptoSettings
                 description = value;
                 // A new description gets a fresh provider and drops the cached key and salt, so
                 // the next read of Key or Salt loads them again for the new setup.
-                cryptoProvider = CryptoHelper.xcl();
+                cryptoProvider = CryptoHelper.CreateProvider();
                 key = null;
                 salt = null;
             }
@@ -105,11 +105,11 @@ internal class CryptoSettings
     {
         get
         {
-            // Key and Salt are loaded lazily and together by KeyLoader.xax; a null field, after a
+            // Key and Salt are loaded lazily and together by KeyLoader.LoadKeyAndSalt; a null field, after a
             // reset or before any load, triggers it on the next read.
             if (key == null)
             {
-                KeyLoader.xax(this);
+                KeyLoader.LoadKeyAndSalt(this);
             }
             return key;
         }
@@ -124,7 +124,7 @@ internal class CryptoSettings
         {
             if (salt == null)
             {
-                KeyLoader.xax(this);
+                KeyLoader.LoadKeyAndSalt(this);
             }
             return salt;
         }
@@ -180,19 +180,19 @@ internal class CryptoSettings
 
             if (name == StringConstants.yyl(20328))
             {
-                CryptoHelper.xce(cryptoProvider, reader, StringConstants.yyl(20328));
+                CryptoHelper.ReadProvider(cryptoProvider, reader, StringConstants.yyl(20328));
                 continue;
             }
 
             if (name == StringConstants.yyl(20288))
             {
-                key = CryptoHelper.xcb(reader, StringConstants.yyl(20288));
+                key = CryptoHelper.ReadBase64(reader, StringConstants.yyl(20288));
                 continue;
             }
 
             if (name == StringConstants.yyl(20304))
             {
-                salt = CryptoHelper.xcb(reader, StringConstants.yyl(20304));
+                salt = CryptoHelper.ReadBase64(reader, StringConstants.yyl(20304));
                 continue;
             }
 
@@ -244,7 +244,7 @@ internal class CryptoSettings
         {
             writer.WriteElementString(StringConstants.yyl(20087), Description);
         }
-        CryptoHelper.xcd(CryptoProvider, writer, StringConstants.yyl(20039), full);
+        CryptoHelper.WriteProvider(CryptoProvider, writer, StringConstants.yyl(20039), full);
         // Reading Key and Salt here may trigger a load first, so writing can fail if no key is
         // available.
         writer.WriteElementString(StringConstants.yyl(20015), Convert.ToBase64String(Key));

@@ -6,7 +6,7 @@ internal static class KeyLoader
     /// Fills Key and Salt together: a new random salt, and a key of KeyLength bits derived from the
     /// description with it. Without a description no key is available.
     /// </summary>
-    internal static void xax(CryptoSettings settings)
+    internal static void LoadKeyAndSalt(CryptoSettings settings)
     {
         if (string.IsNullOrEmpty(settings.Description))
         {
