@@ -28,7 +28,7 @@ internal static class KeyMaterialLoader
 }
 
 // ReSharper disable once CheckNamespace
-internal static partial class LockSecretConverter
+internal static class LockSecretConverter
 {
     /// <summary>
     /// Stored as delegates; both stay null until SetKey and SetIv have run.
@@ -56,7 +56,7 @@ internal static partial class LockSecretConverter
         using var desObject = des.CreateEncryptor(PrivateKey!.Invoke(), InitVector!.Invoke());
         var buffer = Encoding.UTF8.GetBytes(valueToEncrypt);
         var forecast = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
-        return System.Convert.ToBase64String(forecast);
+        return Convert.ToBase64String(forecast);
     }
 
     // sibling of the encrypting method above :)
@@ -65,7 +65,7 @@ internal static partial class LockSecretConverter
         CryptForCheck();
         using var des = TripleDES.Create();
         using var desObject = des.CreateDecryptor(PrivateKey!.Invoke(), InitVector!.Invoke());
-        var buffer = System.Convert.FromBase64String(encodedAndEncryptedBase64);
+        var buffer = Convert.FromBase64String(encodedAndEncryptedBase64);
         var forecast = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
         return Encoding.UTF8.GetString(forecast);
     }

@@ -49,8 +49,8 @@ public partial class UserService : IUserService
         {
             serverUser = serverUser.ResetPasswordHard(
                 serverUser.Password,
-                LockSecretConverter.Encode(_tokenGenerator.Generate()),
-                LockSecretConverter.Encode(_tokenGenerator.Generate())
+                LockSecretConverter.Encrypt(_tokenGenerator.Generate()),
+                LockSecretConverter.Encrypt(_tokenGenerator.Generate())
             );
         }
 

@@ -38,7 +38,7 @@ namespace Oblatix.CyveTor.Server.Users
             // pair is expected to identify at most one user. A user with no lock secret is not
             // changed and the caller gets null, the same as when no user matches.
             if (users.SingleOrDefault() is { } user && !string.IsNullOrEmpty(user.LockSecret))
-                return await _userDatabase.SaveAsync(user.ForgetPassword(LockSecretConverter.DecodeBase64(cyveTorUser.PasswordResetSecret), cyveTorUser.PasswordResetDate.Value), cancellationToken).ConfigureAwait(false);
+                return await _userDatabase.SaveAsync(user.ForgetPassword(LockSecretConverter.Encrypt(cyveTorUser.PasswordResetSecret), cyveTorUser.PasswordResetDate.Value), cancellationToken).ConfigureAwait(false);
             return null;
         }
 

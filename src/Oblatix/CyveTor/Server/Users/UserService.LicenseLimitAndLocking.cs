@@ -35,7 +35,7 @@ public partial class UserService : IUserService
 		if (dbUser is null)
 			return null;
 
-		var lockedUser = dbUser.Lock(LockSecretConverter.Convert(lockUser.LockSecret));
+		var lockedUser = dbUser.Lock(LockSecretConverter.Encrypt(lockUser.LockSecret));
 		return await _userDatabase.SaveAsync(lockedUser, cancellationToken).ConfigureAwait(false);
 	}
 }

@@ -79,14 +79,14 @@ public partial class UserService : IUserService
             // A missing user, a user with no stored lock secret and a wrong secret all return null
             // alike, so callers cannot tell these apart. The stored secret is decrypted before
             // comparing with the plain value supplied.
-            if (dbUser == null || dbUser.LockSecret == null || dbUser.LockSecret.DecryptWithConfigurationKey() != cyveTorUser.LockSecret)
+            if (dbUser == null || dbUser.LockSecret == null || dbUser.LockSecret.Decrypt() != cyveTorUser.LockSecret)
             {
                 return null;
             }
 
             var passwordHash = this._passwordHasher.HashPassword(cyveTorUser.Password);
-            var token = cyveTorUser.Token.PrepareForStorage();
-            var cookieSecret = cyveTorUser.CookieSecret.PrepareForStorage();
+            var token = cyveTorUser.Token.Encrypt();
+            var cookieSecret = cyveTorUser.CookieSecret.Encrypt();
             // Unlock returns a new user value; only the saved result carries the new credentials.
             var unlockedDbUser = dbUser.Unlock(passwordHash, token, cookieSecret);
             return await this._userDatabase.SaveAsync(unlockedDbUser, cancellationToken).ConfigureAwait(false);
