@@ -13,16 +13,16 @@ internal static class KeyMaterialLoader
     {
         var encoded = "Wuwvvmh7cy8ovYtlUSj8pqeh";
         // Each char is cut to its low byte, so only chars up to 255 keep their value.
-        var cripta = encoded.Select(a => (byte) a).ToArray();
-        LockSecretConverter.SetKey(cripta);
+        var key = encoded.Select(a => (byte) a).ToArray();
+        LockSecretConverter.SetKey(key);
         XmlEncryptor.SetKey(Convert.FromBase64String("wcBG/3m50DRuTrAI7XOK0+104LTCwHUbI8TF2qho5WY="));
     }
 
     internal static void InitializeIv()
     {
-        var encoded2 = "tcxahwyM";
-        var cripta2 = encoded2.Select(a => (byte) a).ToArray();
-        LockSecretConverter.SetIv(cripta2);
+        var encodedIv = "tcxahwyM";
+        var iv = encodedIv.Select(a => (byte) a).ToArray();
+        LockSecretConverter.SetIv(iv);
         XmlEncryptor.SetIv(Convert.FromBase64String("5jqK3KuFi9zaOL9C/NJitA=="));
     }
 }
@@ -36,41 +36,39 @@ internal static class LockSecretConverter
     private static Func<byte[] >? InitVector;
     private static Func<byte[] >? PrivateKey;
 
-    internal static void SetKey(byte[] cripta)
+    internal static void SetKey(byte[] key)
     {
-        var encryptedPrivateKey = cripta;
-        PrivateKey = () => encryptedPrivateKey;
+        PrivateKey = () => key;
     }
 
-    internal static void SetIv(byte[] cripta)
+    internal static void SetIv(byte[] iv)
     {
-        var encryptedInitVector = cripta;
-        InitVector = () => encryptedInitVector;
+        InitVector = () => iv;
     }
 
     // encrypts with TripleDES return base64 string
     internal static string Encrypt(string valueToEncrypt)
     {
-        CryptForCheck();
+        EnsureInitialized();
         using var des = TripleDES.Create();
         using var desObject = des.CreateEncryptor(PrivateKey!.Invoke(), InitVector!.Invoke());
         var buffer = Encoding.UTF8.GetBytes(valueToEncrypt);
-        var forecast = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
-        return Convert.ToBase64String(forecast);
+        var transformed = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
+        return Convert.ToBase64String(transformed);
     }
 
-    // sibling of the encrypting method above :)
+    // decrypts the base64 string that Encrypt returns
     internal static string Decrypt(string encodedAndEncryptedBase64)
     {
-        CryptForCheck();
+        EnsureInitialized();
         using var des = TripleDES.Create();
         using var desObject = des.CreateDecryptor(PrivateKey!.Invoke(), InitVector!.Invoke());
         var buffer = Convert.FromBase64String(encodedAndEncryptedBase64);
-        var forecast = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
-        return Encoding.UTF8.GetString(forecast);
+        var transformed = desObject.TransformFinalBlock(buffer, 0, buffer.Length);
+        return Encoding.UTF8.GetString(transformed);
     }
 
-    private static void CryptForCheck()
+    private static void EnsureInitialized()
     {
         // Either missing value makes both Encrypt and Decrypt fail before any crypto runs.
         if (PrivateKey == null || InitVector == null)
