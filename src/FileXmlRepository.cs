@@ -72,8 +72,7 @@ internal class FileXmlRepository : IXmlRepository
     try
     {
       var data = File.ReadAllBytes(path);
-      var element = XmlEncryptor.Decrypt(data);
-      return element;
+      return XmlEncryptor.Decrypt(data);
     }
     catch (Exception ex)
     {

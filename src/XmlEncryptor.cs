@@ -9,49 +9,47 @@ using System.Xml.Linq;
 /// </summary>
 internal static class XmlEncryptor
 {
-  static Func<byte[]>? EncryptDelegate;
-  static Func<byte[]>? DecryptDelegate;
+  static Func<byte[]>? PrivateKey;
+  static Func<byte[]>? InitVector;
 
   internal static void
-    SetKey(byte[] encryptKey)
+    SetKey(byte[] key)
   {
-    EncryptDelegate = () => encryptKey;
+    PrivateKey = () => key;
   }
 
   internal static void
-    SetIv(byte[] decryptKey)
+    SetIv(byte[] iv)
   {
-    DecryptDelegate = () => decryptKey;
+    InitVector = () => iv;
   }
 
   public static byte[] Encrypt(XElement element)
   {
-    if (EncryptDelegate is null || DecryptDelegate is null) throw new InvalidOperationException("Encrypt failed.");
+    if (PrivateKey is null || InitVector is null) throw new InvalidOperationException("Encrypt failed.");
 
     using var aes = Aes.Create();
-    using var transfor = aes.CreateEncryptor(EncryptDelegate(), aes.IV);
+    using var transform = aes.CreateEncryptor(PrivateKey(), aes.IV);
     using var output = new MemoryStream();
     output.WriteByte(1);
     output.Write(aes.IV);
-    using var stream = new CryptoStream(output, transfor, CryptoStreamMode.Write);
+    using var stream = new CryptoStream(output, transform, CryptoStreamMode.Write);
     element.Save(stream);
     // FlushFinalBlock writes the padded last block. Without it the output would be cut short and
     // could not be decrypted.
     stream.FlushFinalBlock();
-    var data = output.ToArray();
-    output.Position = 0;
-    return data;
+    return output.ToArray();
   }
 
   public static XElement Decrypt(byte[] data)
   {
-    if (EncryptDelegate is null || DecryptDelegate is null) throw new InvalidOperationException("Decrypt failed.");
+    if (PrivateKey is null || InitVector is null) throw new InvalidOperationException("Decrypt failed.");
 
     // A file is the format byte, its IV and whole blocks; one of whole blocks alone was written
     // with the process-wide IV.
     var ownIv = data.Length % 16 == 1;
     using var aes = Aes.Create();
-    using var transform = aes.CreateDecryptor(EncryptDelegate(), ownIv ? data[1..17] : DecryptDelegate());
+    using var transform = aes.CreateDecryptor(PrivateKey(), ownIv ? data[1..17] : InitVector());
     using var input = new MemoryStream();
     // Decrypts by writing into the MemoryStream, then rewinds it so XElement.Load reads the
     // plaintext from the start.
@@ -59,8 +57,7 @@ internal static class XmlEncryptor
     stream.Write(ownIv ? data.AsSpan(17) : data);
     stream.FlushFinalBlock();
     input.Position = 0;
-    var element = XElement.Load(input);
-    return element;
+    return XElement.Load(input);
 
   }
 }
