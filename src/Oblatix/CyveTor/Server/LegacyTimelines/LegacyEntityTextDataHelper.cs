@@ -43,9 +43,9 @@ public static class LegacyEntityTextDataHelper
         }
     }
 
-    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, System.Dynamic.ExpandoObject other)
+    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, System.Dynamic.ExpandoObject other)
     {
-        return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+        return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
     }
 
     public static string GetTextDataFromGroup(string schemaName, string entityTypeName, System.Dynamic.ExpandoObject other)

@@ -20,7 +20,7 @@ public class TeamDatabase(DbContext dbContext) : ITeamService
     /// <summary>
     /// Members that are no longer users are removed from their teams.
     /// </summary>
-    public async Task SetUserRefernecesWhichDoNotExistToNull(ISet<int> existingUserIds, CancellationToken cancellationToken)
+    public async Task SetUserReferencesWhichDoNotExistToNull(ISet<int> existingUserIds, CancellationToken cancellationToken)
     {
         foreach (var team in (await GetAllAsync(cancellationToken)).Where(t => t.Members.Any(m => !existingUserIds.Contains(m.UserId))))
         {

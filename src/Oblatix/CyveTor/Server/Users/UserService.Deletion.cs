@@ -66,7 +66,7 @@ namespace Oblatix.CyveTor.Server.Users
             }
         }
 
-        private async Task RemoveUser(int userId, CancellationToken cancellationToken)
+        private async Task RemoveCustomWorkTimeForUserAsync(int userId, CancellationToken cancellationToken)
         {
             IGlobalAppSettingsSnapshot snapshot = _globalAppSettings.GetSnapshot();
             // With OpenID Connect and multitenancy both on, the general updater is used; otherwise

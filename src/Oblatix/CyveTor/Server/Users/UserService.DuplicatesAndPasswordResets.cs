@@ -81,11 +81,11 @@ public partial class UserService : IUserService
 
 		// The password is hashed, while the token and cookie secret are encrypted so they can be
 		// decrypted later.
-		var passwordEncrypted = _passwordHasher.HashPassword(cyveTorUser.Password);
+		var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
 		var encryptedToken = cyveTorUser.Token.Encrypt();
 		var encryptedCookieSecret = cyveTorUser.CookieSecret.Encrypt();
 
-		var resetUser = serverUser.ResetPassword(passwordEncrypted, encryptedToken, encryptedCookieSecret);
+		var resetUser = serverUser.ResetPassword(passwordHash, encryptedToken, encryptedCookieSecret);
 
 		await _userDatabase.SaveAsync(resetUser, cancellationToken).ConfigureAwait(false);
 
@@ -113,11 +113,11 @@ public partial class UserService : IUserService
 			return null;
 		}
 
-		var passwordEncrypted = _passwordHasher.HashPassword(cyveTorUser.Password);
+		var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
 		var encryptedToken = cyveTorUser.Token.Encrypt();
 		var encryptedCookieSecret = cyveTorUser.CookieSecret.Encrypt();
 
-		var resetUser = serverUser.ResetPasswordHard(passwordEncrypted, encryptedToken, encryptedCookieSecret);
+		var resetUser = serverUser.ResetPasswordHard(passwordHash, encryptedToken, encryptedCookieSecret);
 
 		await _userDatabase.SaveAsync(resetUser, cancellationToken).ConfigureAwait(false);
 

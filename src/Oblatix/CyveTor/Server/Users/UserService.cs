@@ -185,7 +185,7 @@ namespace Oblatix.CyveTor.Server.Users
             var existingRoles = _serverRoleDatabase.GetRoles().Select(x => x.Id).ToHashSet();
             await _userDatabase.SetNonExistingRolesInUsersToServerUserRoleAsync(existingRoles, cancellationToken);
 
-            await _teamDatabase.SetUserRefernecesWhichDoNotExistToNull(existingUsers, cancellationToken);
+            await _teamDatabase.SetUserReferencesWhichDoNotExistToNull(existingUsers, cancellationToken);
             await _annualLeaveDatabase.RemoveAllUserReferencesWhichDontExistAsync(existingUsers, cancellationToken);
         }
 
@@ -411,8 +411,8 @@ namespace Oblatix.CyveTor.Server.Users
                 return new GetOrCreateUserResult(false, serverUser);
             }
 
-            var user2 = await CreateUserAsync(userSource, cancellationToken);
-            return new GetOrCreateUserResult(true, user2);
+            var createdUser = await CreateUserAsync(userSource, cancellationToken);
+            return new GetOrCreateUserResult(true, createdUser);
         }
 
         /// <summary>
@@ -468,8 +468,7 @@ namespace Oblatix.CyveTor.Server.Users
                     }
                 case LocalOrActiveDirectoryAccount.Local:
                     {
-                        var localUser = await CreateUserByUserSourceAsync(userSource, LocalOrActiveDirectoryAccount.Local, cancellationToken);
-                        return localUser;
+                        return await CreateUserByUserSourceAsync(userSource, LocalOrActiveDirectoryAccount.Local, cancellationToken);
                     }
                 case LocalOrActiveDirectoryAccount.ActiveDirectory:
                     {
@@ -482,7 +481,7 @@ namespace Oblatix.CyveTor.Server.Users
                         // This copy carries fewer fields than the source, for example not
                         // Password, ManagerId or RoleId. CreateUserByUserSourceAsync therefore
                         // sees only these values for a directory account.
-                        var user2 = new ServerUser
+                        var directoryUser = new ServerUser
                         {
                             CreateIfRequired = userSource.CreateIfRequired,
                             Email = userSource.Email,
@@ -502,8 +501,7 @@ namespace Oblatix.CyveTor.Server.Users
                         };
                         if (OperatingSystem.IsWindows())
                         {
-                            var localUser = await CreateUserByUserSourceAsync(user2, LocalOrActiveDirectoryAccount.ActiveDirectory, cancellationToken);
-                            return localUser;
+                            return await CreateUserByUserSourceAsync(directoryUser, LocalOrActiveDirectoryAccount.ActiveDirectory, cancellationToken);
                         }
                         else
                         {
@@ -538,8 +536,7 @@ namespace Oblatix.CyveTor.Server.Users
                 var currentUserId = tenantManager.GetCurrentUserId();
                 if (!currentUserId.HasValue)
                 {
-                    var createUser = await tenantManager.CreateUserAsync(cyveTorUser, cancellationToken);
-                    return createUser;
+                    return await tenantManager.CreateUserAsync(cyveTorUser, cancellationToken);
                 }
 
                 await tenantManager.SetTenantCanCreateNewUserOrThrow(currentUserId.Value, cancellationToken);
@@ -652,8 +649,7 @@ namespace Oblatix.CyveTor.Server.Users
                 Combinations = (userSource.TagCombinationId == null ? existingTags.Combinations : existingTags.Combinations.Append(new TagCombinationData(userSource.TagCombinationId, true)).ToArray())
             });
             await _timelineService.CreateSingleUserTimelineIfNotExistsAsync(new CreateSingleUserTimelineRequest(cyveTorUser.Id), cancellationToken);
-            var user2 = await _userDatabase.GetUserAsync(cyveTorUser.Id, cancellationToken);
-            return user2!;
+            return (await _userDatabase.GetUserAsync(cyveTorUser.Id, cancellationToken))!;
         }
 
         private string CaptionOrDefault(string? caption)
