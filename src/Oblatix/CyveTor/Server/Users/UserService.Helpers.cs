@@ -11,7 +11,7 @@ using Oblatix.CyveTor.Shared.Users;
 namespace Oblatix.CyveTor.Server.Users;
 
 /// <summary>
-/// The helpers that the shards of UserService call, over the stores it already has.
+/// The helpers that the partial files of UserService call, over the stores it already has.
 /// </summary>
 public partial class UserService
 {
